@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using System.Linq.Dynamic.Core;
+using System.Threading.Tasks;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Domain.Repositories;
+using MideMex.MidaLia.BusinessOperations.DynamicDates;
+
+namespace MideMex.MidaLia.BusinessDefinitions.DataFactories;
+public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto, DataFactoryDto, GetListDataFactoryDto, CreateOrUpdateDataFactoryDto, CreateOrUpdateDataFactoryDto>,IDataFactoryAppService
+{
+    private readonly IDynamicDataRepository _dynamicDataRepository;
+    private readonly DataFactoryManager _dataFactoryManager;
+    public DataFactoryAppService(IRepository<DataFactory, Guid> repository, IDynamicDataRepository dynamicDataRepository, DataFactoryManager dataFactoryManager) : base(repository)
+    {
+        _dynamicDataRepository = dynamicDataRepository;
+        _dataFactoryManager = dataFactoryManager;
+    }
+
+
+
+
+    protected override async Task<IQueryable<DataFactory>> CreateFilteredQueryAsync(GetListDataFactoryDto input)
+    {
+        var a = await base.CreateFilteredQueryAsync(input);
+        a = a.Where(a => a.AppModuleId == input.AppModuleId);
+        return a
+            .WhereIf(!input.Title.IsNullOrEmpty(), a => a.Title.Contains(input.Title) || a.Description.Contains(input.Title));
+ 
+    }
+
+    public override async Task<DataFactoryDto> CreateAsync(CreateOrUpdateDataFactoryDto input)
+    {
+        await CheckCreatePolicyAsync();
+
+        var entity = await MapToEntityAsync(input);
+
+        var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
+        var res =  new DataFactoryResolver(entity,p.Id).Resolver();
+      
+
+        entity.DataFactoryQuery = res;
+        TryToSetTenantId(entity);
+        await Repository.InsertAsync(entity, autoSave: true);
+
+        return await MapToGetOutputDtoAsync(entity);
+    }
+
+
+
+    /// <summary>
+    /// 预览数据
+    /// </summary>
+    /// <param name="input"></param>
+    /// <returns></returns>
+    public async Task<PagedResultDto<BusinessDatas.DynamicData>> PreviewDataAsync(PreviewDataDto input)
+    {
+
+        var entity = await MapToEntityAsync(input.DataFactory);
+
+        var res = new DataFactoryResolver(entity, input.PreviewNodeId).Resolver();
+        res.SkipCount = input.SkipCount;
+        res.MaxResultCount = input.MaxResultCount;
+        var queryList = await _dynamicDataRepository.GetAllAsync(res, entity.DataSourceId);
+
+        PagedResultDto<BusinessDatas.DynamicData> dto = new();
+        dto.Items = queryList.DataItems;
+        dto.TotalCount = queryList.TotalCount;
+        return dto;
+    }
+
+    /// <summary>
+    /// 同步数据
+    /// </summary>
+    /// <returns></returns>
+
+    public async Task SubmitDataFactoryAsync(Guid input)
+    {
+        var entity = await Repository.GetAsync(input,true);
+
+        var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
+        var res = new DataFactoryResolver(entity, p.Id).Resolver();
+
+
+        entity.DataFactoryQuery = res;
+
+
+        await _dataFactoryManager.CreateOrUpdateView(entity);
+    }
+
+    public async override Task<DataFactoryDto> UpdateAsync(Guid id, CreateOrUpdateDataFactoryDto input)
+    {
+      
+
+        var entity = await MapToEntityAsync(input);
+        var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
+        var res = new DataFactoryResolver(entity, p.Id);
+        entity.DataFactoryQuery = res.Resolver();
+        await Repository.UpdateAsync(entity, autoSave: true);
+
+        return await MapToGetOutputDtoAsync(entity);
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace MideMex.MidaLia.BusinessOperations.Parametes;
+
+public class ParameterManager:DomainService
+{
+    public ParameterManager()
+    {
+        
+    }
+}
