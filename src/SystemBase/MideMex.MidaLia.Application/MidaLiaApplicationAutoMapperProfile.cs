@@ -1,6 +1,5 @@
 using AutoMapper;
 using Volo.Abp.AutoMapper;
-using MideMex.MidaLia.DingTalk;
 
 namespace MideMex.MidaLia;
 

@@ -4,7 +4,6 @@ using Volo.Abp.Auditing;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.AutoMapper;
 using Volo.Abp.ObjectMapping;
-using MideMex.MidaLia.SystemDictionaries.UnitTypes;
 
 namespace MideMex.MidaLia.BusinessDefinitions.ApplicationModules
 {

@@ -1,0 +1,5 @@
+namespace MideMex.MidaLia.Localization;
+
+public class MidaLiaResource
+{
+}

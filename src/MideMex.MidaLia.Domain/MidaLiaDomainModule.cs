@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace MideMex.MidaLia;
+
+public class MidaLiaDomainModule : AbpModule
+{
+}

@@ -1,0 +1,76 @@
+// Stand-in for the ABP framework (Volo.Abp.AutoMapper, Volo.Abp.ObjectMapping): the object mapper over AutoMapper.
+using System.Linq.Expressions;
+using System.Reflection;
+using AutoMapper;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Volo.Abp.DependencyInjection;
+
+namespace Volo.Abp.AutoMapper
+{
+    public class AbpAutoMapperOptions
+    {
+        public List<Action<IMapperConfigurationExpression>> Configurators { get; } = new();
+        public HashSet<Assembly> ValidatingAssemblies { get; } = new();
+
+        public void AddMaps<TModule>(bool validate = false)
+        {
+            var assembly = typeof(TModule).Assembly;
+            Configurators.Add(cfg => cfg.AddMaps(assembly));
+            if (validate) ValidatingAssemblies.Add(assembly);
+        }
+
+        public void AddProfile<TProfile>(bool validate = false) where TProfile : Profile, new()
+            => Configurators.Add(cfg => cfg.AddProfile<TProfile>());
+    }
+
+    public static class AutoMapperExpressionExtensions
+    {
+        public static IMappingExpression<TSource, TDestination> Ignore<TSource, TDestination, TMember>(
+            this IMappingExpression<TSource, TDestination> mappingExpression, Expression<Func<TDestination, TMember>> destinationMember)
+            => mappingExpression.ForMember(destinationMember, opts => opts.Ignore());
+
+        public static IMappingExpression<TSource, TDestination> IgnoreCreationAuditedObjectProperties<TSource, TDestination>(this IMappingExpression<TSource, TDestination> e)
+            where TDestination : Volo.Abp.Auditing.ICreationAuditedObject
+            => e.ForMember(x => x.CreationTime, o => o.Ignore()).ForMember(x => x.CreatorId, o => o.Ignore());
+
+        public static IMappingExpression<TSource, TDestination> IgnoreAuditedObjectProperties<TSource, TDestination>(this IMappingExpression<TSource, TDestination> e)
+            where TDestination : Volo.Abp.Auditing.IAuditedObject
+            => e.IgnoreCreationAuditedObjectProperties().ForMember(x => x.LastModificationTime, o => o.Ignore()).ForMember(x => x.LastModifierId, o => o.Ignore());
+
+        public static IMappingExpression<TSource, TDestination> IgnoreFullAuditedObjectProperties<TSource, TDestination>(this IMappingExpression<TSource, TDestination> e)
+            where TDestination : Volo.Abp.Auditing.IFullAuditedObject
+            => e.IgnoreAuditedObjectProperties().ForMember(x => x.IsDeleted, o => o.Ignore()).ForMember(x => x.DeleterId, o => o.Ignore()).ForMember(x => x.DeletionTime, o => o.Ignore());
+    }
+
+    public class AutoMapperObjectMapper : Volo.Abp.ObjectMapping.IObjectMapper, ISingletonDependency
+    {
+        private readonly Lazy<IMapper> _mapper;
+
+        public AutoMapperObjectMapper(IOptions<AbpAutoMapperOptions> options, IServiceProvider serviceProvider)
+        {
+            _mapper = new Lazy<IMapper>(() =>
+            {
+                var configuration = new MapperConfiguration(cfg =>
+                {
+                    foreach (var configure in options.Value.Configurators) configure(cfg);
+                });
+                if (options.Value.ValidatingAssemblies.Count > 0) configuration.AssertConfigurationIsValid();
+                return configuration.CreateMapper(serviceProvider.GetService);
+            });
+        }
+
+        public IMapper Mapper => _mapper.Value;
+        public TDestination Map<TSource, TDestination>(TSource source) => Mapper.Map<TSource, TDestination>(source);
+        public TDestination Map<TSource, TDestination>(TSource source, TDestination destination) => Mapper.Map(source, destination);
+    }
+}
+
+namespace Volo.Abp.ObjectMapping
+{
+    public interface IObjectMapper
+    {
+        TDestination Map<TSource, TDestination>(TSource source);
+        TDestination Map<TSource, TDestination>(TSource source, TDestination destination);
+    }
+}
