@@ -6,13 +6,6 @@ using Volo.Abp.Domain.Repositories;
 using MideMex.MidaLia.BusinessBase;
 using MideMex.MidaLia.BusinessBase.Enclosures;
 using MideMex.MidaLia.BusinessBase.ImageHelper;
-using MideMex.MidaLia.BusinessBases.Clinics;
-using MideMex.MidaLia.BusinessBases.ConMedReview;
-using MideMex.MidaLia.BusinessBases.Customers;
-using MideMex.MidaLia.BusinessBases.HealthyInquiry;
-using MideMex.MidaLia.BusinessBases.SetMealPrintings;
-using MideMex.MidaLia.BusinessBases.Tenants;
-using MideMex.MidaLia.Domain.Shared;
 
 namespace MideMex.MidaLia.BusinessBases.Enclosures;
 

@@ -1,0 +1,11 @@
+using Volo.Abp.Application.Dtos;
+
+namespace MideMex.MidaLia.SystemBase.Documentations;
+
+public class DocumentationDto : EntityDto<Guid>
+{
+}
+
+public class CreateOrUpateDocumentationDto
+{
+}
