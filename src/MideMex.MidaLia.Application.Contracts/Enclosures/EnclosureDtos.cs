@@ -4,15 +4,9 @@ using Volo.Abp.Application.Services;
 
 namespace MideMex.MidaLia.BusinessBases.Enclosures;
 
-public class EnclosureDto : EntityDto<Guid>
+public class EnclosureDto : CreateOrUpdateEnclosureDto, IEntityDto<Guid>
 {
-    public Guid AssociatedKey { get; set; }
-    public string EnclosureName { get; set; }
-    public string EnclosureType { get; set; }
-    public int EnclosureSize { get; set; }
-    public string EnclosurePath { get; set; }
-    public string MinEnclosurePath { get; set; }
-    public bool IsOssField { get; set; }
+    public Guid Id { get; set; }
 }
 
 /// <summary>附件（含上传时间）</summary>
