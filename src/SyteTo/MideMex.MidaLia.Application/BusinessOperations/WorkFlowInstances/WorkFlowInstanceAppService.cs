@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Authorization;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Users;
 using Volo.Abp;
-using MideMex.MidaLia.BusinessDefinitions.WorkFlows.Dto;
 namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances;
 
 public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAppService

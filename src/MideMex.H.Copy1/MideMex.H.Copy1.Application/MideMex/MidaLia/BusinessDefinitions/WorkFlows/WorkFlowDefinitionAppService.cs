@@ -26,7 +26,17 @@ namespace MideMex.MidaLia.BusinessDefinitions.WorkFlows
  				.WhereIf(input.PageDefinitionId != null, a => a.PageDefinitionId == input.PageDefinitionId);
         }
 
+        public override Task<OutWorkFlowDefinitionDto> CreateAsync(CreateOrUpdateWorkFlowDefinitionDto input)
+        {
+            CheckSave(input);
+            return base.CreateAsync(input);
+        }
 
+        public override Task<OutWorkFlowDefinitionDto> UpdateAsync(Guid id, CreateOrUpdateWorkFlowDefinitionDto input)
+        {
+            CheckSave(input);
+            return base.UpdateAsync(id, input);
+        }
 
         private void CheckSave(CreateOrUpdateWorkFlowDefinitionDto editDto)
         {
