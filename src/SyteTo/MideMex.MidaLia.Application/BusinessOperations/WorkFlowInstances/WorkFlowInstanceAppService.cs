@@ -145,7 +145,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
         queryable = queryable.WhereIf(!input.Title.IsNullOrEmpty(), a => a.Title.Equals(input.Title))
             .WhereIf(input.WorkFlowInstanceStatus.HasValue,
                 a => a.WorkFlowInstanceStatus == input.WorkFlowInstanceStatus)
-            .WhereIf(!_currentUser.IsAuthenticated, a => a.Investigator == _currentUser.Id);
+            .WhereIf(_currentUser.IsAuthenticated, a => a.Investigator == _currentUser.Id);
 
         var totalCount = await AsyncExecuter.CountAsync(queryable);
         var queryResult = new List<WorkFlowInstanceDto>();
@@ -178,7 +178,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
         workFlowAssignTasks = workFlowAssignTasks
             .WhereIf(input.AssignTaskType.HasValue, a => a.AssignTaskType == input.AssignTaskType)
             .WhereIf(input.IsFinished.HasValue, a => a.IsFinished == input.IsFinished)
-            .WhereIf(!_currentUser.IsAuthenticated,
+            .WhereIf(_currentUser.IsAuthenticated,
                 a => a.ExecutorId == _currentUser.Id || a.OwnerId == _currentUser.Id)
             .OrderBy(input.Sorting ?? "TaskStartTime");
 
