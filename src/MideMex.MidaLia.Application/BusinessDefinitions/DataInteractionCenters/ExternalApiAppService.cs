@@ -1,6 +1,5 @@
 using System.Linq.Dynamic.Core;
 using Volo.Abp.Domain.Repositories;
-using MideMex.MidaLia.Utils.ToolUtils;
 
 namespace MideMex.MidaLia.BusinessDefinitions.DataInteractionCenters;
 

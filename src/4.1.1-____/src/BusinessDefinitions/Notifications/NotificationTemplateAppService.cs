@@ -27,9 +27,9 @@ namespace MideMex.MidaLia.BusinessDefinitions.Notifications
         {
             return (await base.CreateFilteredQueryAsync(input))
                   .WhereIf(!string.IsNullOrEmpty(input.Name), a => a.Name.Contains(input.Name))
-                  .WhereIf(!string.IsNullOrEmpty(input.TitleFormula), a => a.Name.Contains(input.TitleFormula))
+                  .WhereIf(!string.IsNullOrEmpty(input.TitleFormula), a => a.TitleFormula.Contains(input.TitleFormula))
                   .WhereIf(!string.IsNullOrEmpty(input.ContentFormula), a => a.ContentFormula.Contains(input.ContentFormula))
-                  .WhereIf(!string.IsNullOrEmpty(input.SubTitleFormula), a => a.ContentFormula.Contains(input.SubTitleFormula));
+                  .WhereIf(!string.IsNullOrEmpty(input.SubTitleFormula), a => a.SubTitleFormula.Contains(input.SubTitleFormula));
         }
     }
 }

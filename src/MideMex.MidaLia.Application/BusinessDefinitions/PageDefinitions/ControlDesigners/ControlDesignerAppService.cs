@@ -8,7 +8,6 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Domain.Repositories;
 using MideMex.MidaLia;
-using MideMex.MidaLia.Permissions;
 
 namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.ControlDesigners
 {
