@@ -31,11 +31,6 @@ public class GetListBusinessDictionaryDto : PagedAndSortedResultRequestDto
     public string Title { get; set; }
 }
 
-public interface IBusinessDictionaryAppService : IApplicationService
+public interface IBusinessDictionaryAppService : ICrudAppService<OutBusinessDictionaryDto, BusinessDictionaryDto, Guid, GetListBusinessDictionaryDto, CreateOrUpdateBusinessDictionaryDto, CreateOrUpdateBusinessDictionaryDto>
 {
-    Task<OutBusinessDictionaryDto> GetAsync(Guid id);
-    Task<PagedResultDto<BusinessDictionaryDto>> GetListAsync(GetListBusinessDictionaryDto input);
-    Task<OutBusinessDictionaryDto> CreateAsync(CreateOrUpdateBusinessDictionaryDto input);
-    Task<OutBusinessDictionaryDto> UpdateAsync(Guid id, CreateOrUpdateBusinessDictionaryDto input);
-    Task DeleteAsync(Guid id);
 }

@@ -23,11 +23,6 @@ public class GetListBusinessFlowDto : PagedAndSortedResultRequestDto
     public string Title { get; set; }
 }
 
-public interface IBusinessFlowAppService : IApplicationService
+public interface IBusinessFlowAppService : ICrudAppService<BusinessFlowDto, Guid, GetListBusinessFlowDto, CreateOrUpdateBusinessFlowDto>
 {
-    Task<BusinessFlowDto> GetAsync(Guid id);
-    Task<PagedResultDto<BusinessFlowDto>> GetListAsync(GetListBusinessFlowDto input);
-    Task<BusinessFlowDto> CreateAsync(CreateOrUpdateBusinessFlowDto input);
-    Task<BusinessFlowDto> UpdateAsync(Guid id, CreateOrUpdateBusinessFlowDto input);
-    Task DeleteAsync(Guid id);
 }

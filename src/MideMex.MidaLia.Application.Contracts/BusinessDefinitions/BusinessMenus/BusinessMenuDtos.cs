@@ -44,11 +44,6 @@ public class GetListBusinessMenuDto : PagedAndSortedResultRequestDto
     public BusinessMenuType? BusinessMenuType { get; set; }
 }
 
-public interface IBusinessMenuAppService : IApplicationService
+public interface IBusinessMenuAppService : ICrudAppService<OutBusinessMenuDto, BusinessMenuDto, Guid, GetListBusinessMenuDto, CreateOrUpdateBusinessMenuDto, CreateOrUpdateBusinessMenuDto>
 {
-    Task<OutBusinessMenuDto> GetAsync(Guid id);
-    Task<PagedResultDto<BusinessMenuDto>> GetListAsync(GetListBusinessMenuDto input);
-    Task<OutBusinessMenuDto> CreateAsync(CreateOrUpdateBusinessMenuDto input);
-    Task<OutBusinessMenuDto> UpdateAsync(Guid id, CreateOrUpdateBusinessMenuDto input);
-    Task DeleteAsync(Guid id);
 }

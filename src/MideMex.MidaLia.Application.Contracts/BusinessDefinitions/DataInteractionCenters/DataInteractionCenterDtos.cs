@@ -25,13 +25,8 @@ public class PagedExternalSystemDto : PagedAndSortedResultRequestDto
     public string Description { get; set; }
 }
 
-public interface IExternalSystemAppService : IApplicationService
+public interface IExternalSystemAppService : ICrudAppService<ExternalSystemDto, Guid, PagedExternalSystemDto, CreateOrUpdateExternalSystemDto>
 {
-    Task<ExternalSystemDto> GetAsync(Guid id);
-    Task<PagedResultDto<ExternalSystemDto>> GetListAsync(PagedExternalSystemDto input);
-    Task<ExternalSystemDto> CreateAsync(CreateOrUpdateExternalSystemDto input);
-    Task<ExternalSystemDto> UpdateAsync(Guid id, CreateOrUpdateExternalSystemDto input);
-    Task DeleteAsync(Guid id);
 }
 
 public class CreateOrUpdateExternalApiDto
@@ -55,11 +50,6 @@ public class PagedExternalApiDto : PagedAndSortedResultRequestDto
     public string Name { get; set; }
 }
 
-public interface IExternalApiAppService : IApplicationService
+public interface IExternalApiAppService : ICrudAppService<ExternalApiDto, Guid, PagedExternalApiDto, CreateOrUpdateExternalApiDto>
 {
-    Task<ExternalApiDto> GetAsync(Guid id);
-    Task<PagedResultDto<ExternalApiDto>> GetListAsync(PagedExternalApiDto input);
-    Task<ExternalApiDto> CreateAsync(CreateOrUpdateExternalApiDto input);
-    Task<ExternalApiDto> UpdateAsync(Guid id, CreateOrUpdateExternalApiDto input);
-    Task DeleteAsync(Guid id);
 }

@@ -24,11 +24,6 @@ public class GetListNotificationTemplateDto : PagedAndSortedResultRequestDto
     public string SubTitleFormula { get; set; }
 }
 
-public interface INotificationTemplateAppService : IApplicationService
+public interface INotificationTemplateAppService : ICrudAppService<NotificationTemplateDto, Guid, GetListNotificationTemplateDto, CreateOrUpdateNotificationTemplateDto>
 {
-    Task<NotificationTemplateDto> GetAsync(Guid id);
-    Task<PagedResultDto<NotificationTemplateDto>> GetListAsync(GetListNotificationTemplateDto input);
-    Task<NotificationTemplateDto> CreateAsync(CreateOrUpdateNotificationTemplateDto input);
-    Task<NotificationTemplateDto> UpdateAsync(Guid id, CreateOrUpdateNotificationTemplateDto input);
-    Task DeleteAsync(Guid id);
 }

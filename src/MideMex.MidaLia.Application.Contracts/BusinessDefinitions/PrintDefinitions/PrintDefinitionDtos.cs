@@ -24,11 +24,6 @@ public class GetListPrintDefinitionDto : PagedAndSortedResultRequestDto
     public Guid? PageId { get; set; }
 }
 
-public interface IPrintDefinitionAppService : IApplicationService
+public interface IPrintDefinitionAppService : ICrudAppService<OutPrintDefinitionDto, PrintDefinitionDto, Guid, GetListPrintDefinitionDto, CreateOrUpdatePrintDefinitionDto, CreateOrUpdatePrintDefinitionDto>
 {
-    Task<OutPrintDefinitionDto> GetAsync(Guid id);
-    Task<PagedResultDto<PrintDefinitionDto>> GetListAsync(GetListPrintDefinitionDto input);
-    Task<OutPrintDefinitionDto> CreateAsync(CreateOrUpdatePrintDefinitionDto input);
-    Task<OutPrintDefinitionDto> UpdateAsync(Guid id, CreateOrUpdatePrintDefinitionDto input);
-    Task DeleteAsync(Guid id);
 }

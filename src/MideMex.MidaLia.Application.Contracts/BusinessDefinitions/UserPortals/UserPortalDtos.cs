@@ -20,11 +20,6 @@ public class GetListUserPortalDto : PagedAndSortedResultRequestDto
     public string Title { get; set; }
 }
 
-public interface IUserPortalAppService : IApplicationService
+public interface IUserPortalAppService : ICrudAppService<UserPortalDto, Guid, GetListUserPortalDto, CreateOrUpdateUserPortalDto>
 {
-    Task<UserPortalDto> GetAsync(Guid id);
-    Task<PagedResultDto<UserPortalDto>> GetListAsync(GetListUserPortalDto input);
-    Task<UserPortalDto> CreateAsync(CreateOrUpdateUserPortalDto input);
-    Task<UserPortalDto> UpdateAsync(Guid id, CreateOrUpdateUserPortalDto input);
-    Task DeleteAsync(Guid id);
 }

@@ -30,11 +30,6 @@ public class GetListControlDesignerDto : PagedAndSortedResultRequestDto
     public string Title { get; set; }
 }
 
-public interface IControlDesignerAppService : IApplicationService
+public interface IControlDesignerAppService : ICrudAppService<OutControlDesignerDto, ControlDesignerDto, Guid, GetListControlDesignerDto, CreateOrUpdateControlDesignerDto, CreateOrUpdateControlDesignerDto>
 {
-    Task<OutControlDesignerDto> GetAsync(Guid id);
-    Task<PagedResultDto<ControlDesignerDto>> GetListAsync(GetListControlDesignerDto input);
-    Task<OutControlDesignerDto> CreateAsync(CreateOrUpdateControlDesignerDto input);
-    Task<OutControlDesignerDto> UpdateAsync(Guid id, CreateOrUpdateControlDesignerDto input);
-    Task DeleteAsync(Guid id);
 }
