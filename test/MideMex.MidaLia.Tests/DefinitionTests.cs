@@ -41,6 +41,16 @@ public class DefinitionTests
     }
 
     [Fact]
+    public async Task Business_engine_filtered_by_name()
+    {
+        var m = Guid.NewGuid();
+        var (_, read) = await CrudAsync("/api/app/business-engine",
+            new { appModuleId = m, title = "Pricing", name = "price_calc" }, new { appModuleId = m, title = "Pricing", name = "tax" }, $"AppModuleId={m}&Name=price",
+            _ => new { appModuleId = m, title = "Pricing 2", name = "price_calc" });
+        Assert.Equal("Pricing 2", (string)read["title"]);
+    }
+
+    [Fact]
     public async Task Business_flow_filtered_by_describe()
     {
         var m = Guid.NewGuid();
