@@ -3,3 +3,5 @@ global using Microsoft.Extensions.Options;
 global using Volo.Abp;
 global using Volo.Abp.Domain.Repositories;
 global using Volo.Abp.Domain.Services;
+// ASP.NET Core's shared framework has an IdentityUser of its own; the first-commit files mean ABP's
+global using IdentityUser = Volo.Abp.Identity.IdentityUser;

@@ -21,6 +21,7 @@ namespace Volo.Abp.Identity
         public virtual bool IsActive { get; protected internal set; } = true;
         public virtual ICollection<IdentityUserRole> Roles { get; protected set; } = new List<IdentityUserRole>();
         public virtual ICollection<IdentityUserLogin> Logins { get; protected set; } = new List<IdentityUserLogin>();
+        public virtual ICollection<IdentityUserOrganizationUnit> OrganizationUnits { get; protected set; } = new List<IdentityUserOrganizationUnit>();
 
         protected IdentityUser() { }
 
@@ -52,6 +53,14 @@ namespace Volo.Abp.Identity
 
         public void RemoveLogin(string loginProvider, string providerKey)
             => Logins.RemoveAll(l => l.LoginProvider == loginProvider && l.ProviderKey == providerKey);
+
+        public void AddOrganizationUnit(Guid organizationUnitId)
+        {
+            if (OrganizationUnits.All(o => o.OrganizationUnitId != organizationUnitId))
+                OrganizationUnits.Add(new IdentityUserOrganizationUnit(Id, organizationUnitId, TenantId));
+        }
+
+        public void RemoveOrganizationUnit(Guid organizationUnitId) => OrganizationUnits.RemoveAll(o => o.OrganizationUnitId == organizationUnitId);
     }
 
     public class IdentityRole : AggregateRoot<Guid>, IMultiTenant
@@ -122,6 +131,7 @@ namespace Volo.Abp.Identity
         {
             b.HasMany(u => u.Roles).WithOne().HasForeignKey(r => r.UserId);
             b.HasMany(u => u.Logins).WithOne().HasForeignKey(l => l.UserId);
+            b.HasMany(u => u.OrganizationUnits).WithOne().HasForeignKey(o => o.UserId);
         }
         public void Configure(EntityTypeBuilder<IdentityUserRole> b) => b.HasKey(r => new { r.UserId, r.RoleId });
         public void Configure(EntityTypeBuilder<IdentityUserLogin> b) => b.HasKey(l => new { l.UserId, l.LoginProvider });

@@ -9,10 +9,7 @@ using Volo.Abp.Data;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
-using MideMex.MidaLia.AllowAnno;
-using MideMex.MidaLia.Permissions;
 using AutoMapper;
-using MideMex.MidaLia.PermissionDefinitions;
 
 namespace MideMex.MidaLia.SystemBase.Devices
 {
