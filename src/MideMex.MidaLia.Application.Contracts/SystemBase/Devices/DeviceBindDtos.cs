@@ -3,11 +3,9 @@ using Volo.Abp.Application.Services;
 
 namespace MideMex.MidaLia.SystemBase.Devices;
 
-public class DeviceBindDto : EntityDto<Guid>
+public class DeviceBindDto : CreateOrUpdateDeviceBindDto, IEntityDto<Guid>
 {
-    public string DeviceId { get; set; }
-    public string DeviceName { get; set; }
-    public Guid BindUser { get; set; }
+    public Guid Id { get; set; }
 }
 
 public class CreateOrUpdateDeviceBindDto

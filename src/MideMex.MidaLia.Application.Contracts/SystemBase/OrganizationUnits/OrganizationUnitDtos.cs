@@ -5,14 +5,12 @@ using MideMex.MidaLia.SystemBase.Users;
 
 namespace MideMex.MidaLia.SystemBase.OrganizationUnits;
 
-public class OrganizationUnitDto : EntityDto<Guid>
+public class OrganizationUnitDto : CreateOrUpdateOrganizationUnitDto, IEntityDto<Guid>
 {
-    public Guid? ParentId { get; set; }
+    public Guid Id { get; set; }
 
     /// <summary>层级编码，如 00001.00002</summary>
     public string Code { get; set; }
-
-    public string DisplayName { get; set; }
 }
 
 public class OutOrganizationUnitDto : OrganizationUnitDto

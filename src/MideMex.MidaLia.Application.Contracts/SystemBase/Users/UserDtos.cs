@@ -4,12 +4,9 @@ using MideMex.MidaLia.SystemDictionaries.DingTalks;
 
 namespace MideMex.MidaLia.SystemBase.Users;
 
-public class UserDto : EntityDto<Guid>
+public class UserDto : CreateOrUpdateUserDto, IEntityDto<Guid>
 {
-    public string UserName { get; set; }
-    public string Name { get; set; }
-    public string Email { get; set; }
-    public string PhoneNumber { get; set; }
+    public Guid Id { get; set; }
 }
 
 public class OutUserDto : UserDto
