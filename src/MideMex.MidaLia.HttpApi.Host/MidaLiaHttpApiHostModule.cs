@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using MideMex.MidaLia.BusinessDefinitions.ScheduledTasks;
 using MideMex.MidaLia.EntityFrameworkCore;
+using Quartz;
 using Volo.Abp.AspNetCore.Mvc;
 using Volo.Abp.Data;
 using Volo.Abp.Modularity;
@@ -14,6 +16,9 @@ public class MidaLiaHttpApiHostModule : AbpModule
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
         context.Services.AddAbpMvc(typeof(MidaLiaHttpApiHostModule).Assembly);
+        context.Services.AddQuartz();
+        context.Services.AddQuartzHostedService(options => options.WaitForJobsToComplete = true);
+        context.Services.AddHostedService<ScheduledJobsStarter>();
     }
 
     public override async Task OnApplicationInitializationAsync(ApplicationInitializationContext context)

@@ -22,7 +22,8 @@ namespace Volo.Abp
 
     public class UserFriendlyException : BusinessException
     {
-        public UserFriendlyException(string message, string code = null, string details = null, Exception innerException = null)
+        public UserFriendlyException(string message, string code = null, string details = null, Exception innerException = null,
+            Microsoft.Extensions.Logging.LogLevel logLevel = Microsoft.Extensions.Logging.LogLevel.Warning)
             : base(code, message, details, innerException) { }
     }
 }
