@@ -3,7 +3,8 @@ using Volo.Abp.Application.Dtos;
 
 namespace MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs;
 
-public class CreateUpdateJobDto
+/// <summary>作业及其计划</summary>
+public class JobScheduleDto
 {
     public string Name { get; set; }
     public bool IsEnabled { get; set; }
@@ -15,20 +16,16 @@ public class CreateUpdateJobDto
     public int? HourInterval { get; set; }
     public TimeOnly? PlanStartTime { get; set; }
     public string CustomCron { get; set; }
+}
+
+public class CreateUpdateJobDto : JobScheduleDto
+{
     public List<CreateUpdateStepDto> Steps { get; set; } = new();
 }
 
-public class JobDto : EntityDto<Guid>
+public class JobDto : JobScheduleDto
 {
-    public string Name { get; set; }
-    public bool IsEnabled { get; set; }
-    public int Frequency { get; set; }
-    public int? DayInterval { get; set; }
-    public List<DayOfWeek> WeekDays { get; set; }
-    public int? MonthDay { get; set; }
-    public int? HourInterval { get; set; }
-    public TimeOnly? PlanStartTime { get; set; }
-    public string CustomCron { get; set; }
+    public Guid Id { get; set; }
     public string CronExpression { get; set; }
     public int? LastStatus { get; set; }
     public DateTime? PlanNextRunTime { get; set; }

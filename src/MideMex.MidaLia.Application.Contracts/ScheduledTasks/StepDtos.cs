@@ -1,5 +1,3 @@
-using Volo.Abp.Application.Dtos;
-
 namespace MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Step;
 
 public class CreateUpdateStepDto
@@ -10,9 +8,7 @@ public class CreateUpdateStepDto
     public string Command { get; set; }
 }
 
-public class StepDto : EntityDto<Guid>
+public class StepDto : CreateUpdateStepDto
 {
-    public string Name { get; set; }
-    public int SortNo { get; set; }
-    public string Command { get; set; }
+    public Guid Id { get; set; }
 }
