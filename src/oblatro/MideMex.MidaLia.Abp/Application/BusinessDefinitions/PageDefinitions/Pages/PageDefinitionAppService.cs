@@ -13,10 +13,6 @@ using Volo.Abp.Domain.Repositories;
 using Volo.Abp.EventBus.Distributed;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages.Events;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages.Mes;
-using MideMex.MidaLia.Conditions;
-using MideMex.MidaLia.DynamicQuery;
-using MideMex.MidaLia.Enums;
-using MideMex.MidaLia.Helpers;
 
 namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 
@@ -167,6 +163,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
             var viewControl = oldViews.FirstOrDefault(a => a.Id == inputViewControl.Id);
             if (viewControl == null)
             {
+                inputViewControl.ParentViewControlId = parentId;
                 await InsertViewAsync(inputViewControl, pageId);
             }
             else
@@ -308,7 +305,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
         var outViewControls = _viewControlRepository.GetListAsync(a => a.PageDefinitionId == entity.Id).Result;
         outViewControls = outViewControls.OrderBy(a => a.SortNo).ToList();
         var dataControls = _dataControlRepository
-            .GetListAsync(a => outViewControls.Any(b => b.Id == a.ViewControlId)).Result;
+            .GetListAsync(a => outViewControls.Select(b => b.Id).Contains(a.ViewControlId)).Result;
         dataControls = dataControls.OrderBy(a => a.SortNo).ToList();
         var viewButtons = _viewButtonRepository.GetListAsync(a => a.PageDefinitionId == entity.Id).Result;
 
@@ -344,7 +341,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
         var outViewControls = await _viewControlRepository.GetListAsync(a => a.PageDefinitionId == entity.Id);
         outViewControls = outViewControls.OrderBy(a => a.SortNo).ToList();
         var dataControls =
-            await _dataControlRepository.GetListAsync(a => outViewControls.Any(b => b.Id == a.ViewControlId));
+            await _dataControlRepository.GetListAsync(a => outViewControls.Select(b => b.Id).Contains(a.ViewControlId));
         dataControls = dataControls.OrderBy(a => a.SortNo).ToList();
         var viewButtons = await _viewButtonRepository.GetListAsync(a => a.PageDefinitionId == entity.Id);
         viewButtons = viewButtons.OrderBy(a => a.SortNo).ToList();
@@ -489,7 +486,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
     {
         var view = ObjectMapper.Map<ViewControlDto, ViewControl>(input);
         //视图布局编码
-        var layoutControl = await _layoutControlRepository.FindAsync(a => a.Code == input.LayoutControlCode);
+        var layoutControl = await _layoutControlRepository.FindAsync(a => a.PageDefinitionId == pageId && a.Code == input.LayoutControlCode);
         view.LayoutControlId = layoutControl.Id;
         view.SetGuidForId(GuidGenerator.Create());
         input.PageDefinitionId = pageId;
@@ -505,6 +502,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
         //插入视图
         foreach (var viewControl in input.ViewControls)
         {
+            viewControl.ParentViewControlId = view.Id;
             await InsertViewAsync(viewControl, pageId);
         }
 
