@@ -144,6 +144,9 @@ public class PageDefinitionTests
         var read = await _api.Client.SendJsonAsync(HttpMethod.Get, $"/api/app/data-transmission/{created["id"]}");
         Assert.Single(read["viewMaps"]![0]!["dataMaps"]!.AsArray());
         Assert.Single(read["viewConsistencyChecks"]![0]!["dataConsistencyChecks"]!.AsArray());
+        await _api.Client.SendJsonAsync(HttpMethod.Put, $"/api/app/data-transmission/{created["id"]}", read);
+        read = await _api.Client.SendJsonAsync(HttpMethod.Get, $"/api/app/data-transmission/{created["id"]}");
+        Assert.Single(read["viewMaps"]![0]!["dataMaps"]!.AsArray());
 
         var list = await _api.Client.SendJsonAsync(HttpMethod.Get, $"/api/app/data-transmission?PageDefinitionId={pageId}&Title=invoice");
         Assert.Equal("To invoice", (string)list["items"]!.AsArray().Single()!["title"]);

@@ -11,12 +11,8 @@ public class DataTransmissionDto : EntityDto<Guid>
     public List<ViewConsistencyCheckDto> ViewConsistencyChecks { get; set; } = new();
 }
 
-public class OutDataTransmissionDto : EntityDto<Guid>
+public class OutDataTransmissionDto : DataTransmissionDto
 {
-    public string Title { get; set; }
-    public Guid PageDefinitionId { get; set; }
-    public List<OutViewMapDto> ViewMaps { get; set; } = new();
-    public List<ViewConsistencyCheckDto> ViewConsistencyChecks { get; set; } = new();
 }
 
 public class CreateOrUpdateDataTransmissionDto
@@ -40,11 +36,8 @@ public class ViewMapDto : EntityDto<Guid>
     public List<DataMapDto> DataMaps { get; set; } = new();
 }
 
-public class OutViewMapDto : EntityDto<Guid>
+public class OutViewMapDto : ViewMapDto
 {
-    public Guid SourceViewId { get; set; }
-    public Guid TargetViewId { get; set; }
-    public List<OutDataMapDto> DataMaps { get; set; } = new();
 }
 
 public class DataMapDto : EntityDto<Guid>
