@@ -4,5 +4,7 @@ global using Volo.Abp;
 global using Volo.Abp.AutoMapper;
 global using Volo.Abp.Domain.Repositories;
 global using Volo.Abp.Domain.Services;
+global using MideMex.MidaLia.SystemDictionaries.JoinConditions;
+global using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
 // ASP.NET Core's shared framework has an IdentityUser of its own; the first-commit files mean ABP's
 global using IdentityUser = Volo.Abp.Identity.IdentityUser;
