@@ -4,3 +4,5 @@ global using Volo.Abp;
 global using Volo.Abp.Domain.Repositories;
 global using Volo.Abp.AutoMapper;
 global using Volo.Abp.Domain.Services;
+// ASP.NET Core's shared framework has an IdentityUser of its own; the first-commit files mean ABP's
+global using IdentityUser = Volo.Abp.Identity.IdentityUser;
