@@ -137,7 +137,7 @@ public class AuthorizationAppService(
         //以防万一
         if (toDeleteIds.Count > 0)
         {
-            await repository.DeleteAsync(a => toDeleteIds.Contains(a.Id));
+            await repository.DeleteAsync(a => toDeleteIds.Contains(a.Id), true);
         }
         if (toAdd.Count > 0)
         {
