@@ -1,6 +1,5 @@
 using MideMex.MidaLia.BusinessDefinitions.ApplicationModules;
 using MideMex.MidaLia.BusinessDefinitions.BusinessMenus;
-using MideMex.MidaLia.SystemDictionaries.BusinessMenus;
 using Volo.Abp.Application.Services;
 
 namespace MideMex.MidaLia.BusinessOperations.AuthMenus;
@@ -12,18 +11,8 @@ public class GetListAuthMenu
 }
 
 /// <summary>已授权的菜单</summary>
-public class AuthMenusDto
+public class AuthMenusDto : OutBusinessMenuDto
 {
-    public Guid Id { get; set; }
-    public string Title { get; set; }
-    public BusinessMenuType BusinessMenuType { get; set; }
-    public Guid? ParentMenuId { get; set; }
-    public string Url { get; set; }
-    public string Icon { get; set; }
-    public Guid? AssociateKey { get; set; }
-    public int SortNo { get; set; }
-    public bool IsMainMenu { get; set; }
-    public List<MenuParameterDto> MenuParameters { get; set; } = new();
     public List<AuthMenuItem> AuthMenuItems { get; set; } = new();
     public List<AuthMenusDto> SubAuthMenus { get; set; } = new();
 }
