@@ -78,7 +78,7 @@ public class AuthorizationTests
     [Fact]
     public async Task Granted_to_admin_role_and_read_back_marked_then_revoked()
     {
-        var (module, definition, _) = await SetupAsync();
+        var (module, definition, other) = await SetupAsync();
         var granted = Scope(await GrantAsync(module, true))!;
         Assert.Equal((string)definition["id"], (string)granted["authorizationDefinitionId"]);
         Assert.True((bool)granted["isAuthorization"]);
@@ -87,6 +87,7 @@ public class AuthorizationTests
         var revoked = Scope(await GrantAsync(module, false))!;
         Assert.False((bool)revoked["isAuthorization"]);
         Assert.Empty((await Send(HttpMethod.Get, $"/api/app/auth-menus/auth-menus?AppModuleId={module}")).AsArray());
+        Assert.DoesNotContain(other, (await Send(HttpMethod.Get, "/api/app/auth-menus/auth-app-module-list")).AsArray().Select(m => (string)m!["id"]));
     }
 
     [Fact]
