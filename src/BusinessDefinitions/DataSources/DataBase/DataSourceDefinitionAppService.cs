@@ -1,4 +1,3 @@
-using MideMex.MidaLia.Attributes;
 using Volo.Abp.Application.Services;
 using System;
 using System.Collections.Generic;

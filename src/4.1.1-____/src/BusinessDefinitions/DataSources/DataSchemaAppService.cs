@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MideMex.MidaLia.Conditions;
 using MideMex.MidaLia.BusinessOperations.SchemaOperations;
 using MideMex.MidaLia.DataFactories;
 

@@ -29,6 +29,23 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
         private readonly IReadOnlyRepository<DataModule.DataTableModule, Guid> _dataTableModule;
         private readonly DataTableSchemaManager _schemaManager;
 
+        public DataTableDefinitionAppService(IRepository<DataTableDefinition, Guid> repository,
+            IReadOnlyRepository<ViewControl> pageViewRepository, IReadOnlyRepository<DataControl> dataControlRepository,
+            IReadOnlyRepository<PageDefinition> pageDefinitionRepository,
+            IReadOnlyRepository<DataBase.DataSourceDefinition> dataDefinitionRepository,
+            IReadOnlyRepository<DataModule.DataTableModule, Guid> dataTableModule, DataTableSchemaManager schemaManager)
+            : base(repository)
+        {
+            _dataTableRepository = repository;
+            _dataTableDefinitionRepository = repository;
+            _pageViewRepository = pageViewRepository;
+            _dataControlRepository = dataControlRepository;
+            _pageDefinitionRepository = pageDefinitionRepository;
+            _dataDefinitionRepository = dataDefinitionRepository;
+            _dataTableModule = dataTableModule;
+            _schemaManager = schemaManager;
+        }
+
         protected override async Task<IQueryable<DataTableDefinition>> CreateFilteredQueryAsync(
             GetListDataTableDefinitionDto input)
         {

@@ -8,7 +8,6 @@
 
 using AutoMapper;
 using Volo.Abp.AutoMapper;
-using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable.DataSourceDefinitions;
 
 namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 
