@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.SystemDictionaries.JoinConditions;
 
@@ -6,6 +7,7 @@ namespace MideMex.MidaLia.BusinessOperations.DynamicDates;
 /// <summary>
 /// 平台的查询模型：来源（表/视图 TableName 或子查询 SubQuery，及别名）、关联、字段、过滤条件、排序和分页
 /// </summary>
+[NotMapped]
 public class DynamicQuery
 {
     public string TableName { get; set; }
