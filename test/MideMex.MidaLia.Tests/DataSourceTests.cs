@@ -133,7 +133,8 @@ public class DataSourceTests
             INSERT INTO issue6_order VALUES (gen_random_uuid(), '00000000-0000-0000-0000-000000000001', 5), (gen_random_uuid(), '00000000-0000-0000-0000-000000000001', 7), (gen_random_uuid(), '00000000-0000-0000-0000-000000000002', 1);
             """);
         string c = Guid.NewGuid().ToString(), o = Guid.NewGuid().ToString(), j = Guid.NewGuid().ToString(), v = Guid.NewGuid().ToString();
-        object Map(string node, string source, string field, string target) => new { dataNodeId = node, sourceNodeId = source, sourceField = field, targetField = target };
+        var n = 0;
+        object Map(string node, string source, string field, string target) => new { dataNodeId = node, sourceNodeId = source, sourceField = field, targetField = target, sortNo = n++ };
         var factory = new
         {
             appModuleId = AppModule, title = "Sales", code = "issue6_sales", dataSourceId = ds,
