@@ -81,7 +81,10 @@ public class DataSourceTests
         await _client.SendJsonAsync(Post, "/api/app/stored-procedure", new { appModuleId = AppModule, dataModuleId = module, title = "Other", name = "issue6_other" });
         var list = await _client.SendJsonAsync(Get, $"/api/app/stored-procedure?appModuleId={AppModule}&dataModuleId={module}&name=add");
         Assert.Equal((string)created["id"], (string)list["items"]!.AsArray().Single()!["id"]);
-        Assert.Equal(3, (await _client.SendJsonAsync(Get, $"/api/app/stored-procedure/{created["id"]}"))["parameters"]!.AsArray().Count);
+        created["title"] = "Sum";
+        await _client.SendJsonAsync(Put, $"/api/app/stored-procedure/{created["id"]}", created);
+        var read = await _client.SendJsonAsync(Get, $"/api/app/stored-procedure/{created["id"]}");
+        Assert.Equal(("Sum", 3), ((string)read["title"], read["parameters"]!.AsArray().Count));
 
         await SqlAsync("CREATE OR REPLACE PROCEDURE issue6_add(a integer, b integer, OUT total integer) LANGUAGE plpgsql AS $$ BEGIN total := a + b; END $$");
         var result = await _client.SendJsonAsync(Post, "/api/app/exec-stored-procedure/execution-stored-procedure",
