@@ -114,6 +114,9 @@ public class DataSourceTests
         var read = await _client.SendJsonAsync(Get, $"/api/app/data-table-definition/{table["id"]}");
         Assert.Equal(new[] { "Id", "Name", "Qty", "Price" }, read["dataTableFields"]!.AsArray().Select(f => (string)f!["code"]));
         await _client.SendJsonAsync(Get, $"/api/app/dynamic-data-test/{table["id"]}");
+        var list = await _client.SendJsonAsync(Get, "/api/app/data-table-definition/data-table-list?title=issue6_item");
+        Assert.Equal(("issue6 source", "Sales"), ((string)list["items"]![0]!["dataBaseTitle"], (string)list["items"]![0]!["dataModelTitle"]));
+        Assert.False((bool)await _client.SendJsonAsync(Post, $"/api/app/data-table-definition/{Guid.Empty}/check-table-code?tableCode=issue6_item"));
     }
 
     [Fact]
