@@ -8,3 +8,5 @@ global using MideMex.MidaLia.SystemDictionaries.JoinConditions;
 global using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
 // ASP.NET Core's shared framework has an IdentityUser of its own; the first-commit files mean ABP's
 global using IdentityUser = Volo.Abp.Identity.IdentityUser;
+global using ClosedXML.Excel;
+global using MideMex.MidaLia.BusinessBase;

@@ -66,9 +66,27 @@ public class DynamicDataPage
 }
 
 /// <summary>
-/// 在数据源数据库中执行查询模型
+/// 写入模型：表、列值（插入、更新）与过滤条件（更新、删除）
+/// </summary>
+public class DynamicCommand
+{
+    public string TableName { get; set; }
+
+    public DynamicData Values { get; set; } = new();
+
+    public List<FilterCondition> FilterConditions { get; set; } = new();
+}
+
+/// <summary>
+/// 在数据源数据库中执行查询模型和写入模型
 /// </summary>
 public interface IDynamicDataRepository
 {
     Task<DynamicDataPage> GetAllAsync(DynamicQuery query, Guid dataSourceId);
+
+    Task InsertData(DynamicCommand command, Guid dataSourceId);
+
+    Task UpdateData(DynamicCommand command, Guid dataSourceId);
+
+    Task DeleteData(DynamicCommand command, Guid dataSourceId);
 }

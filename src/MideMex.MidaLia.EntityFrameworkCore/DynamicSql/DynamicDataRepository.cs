@@ -31,6 +31,12 @@ public class DynamicDataRepository : IDynamicDataRepository, IDynamicRepository,
         };
     }
 
+    public Task InsertData(DynamicCommand command, Guid dataSourceId) => ExecuteAsync(dataSourceId, b => b.Insert(command));
+
+    public Task UpdateData(DynamicCommand command, Guid dataSourceId) => ExecuteAsync(dataSourceId, b => b.Update(command));
+
+    public Task DeleteData(DynamicCommand command, Guid dataSourceId) => ExecuteAsync(dataSourceId, b => b.Delete(command));
+
     public async Task<List<DynamicData>> GetDynamicDataAsync(Guid tableId, List<string> fields, List<FilterCondition> filterConditions,
         List<SortingItem> sorting, int skipCount, int maxResultCount)
     {
@@ -56,9 +62,11 @@ public class DynamicDataRepository : IDynamicDataRepository, IDynamicRepository,
         MaxResultCount = maxResultCount
     };
 
-    private Task<List<DynamicData>> ListAsync(DynamicQuery query, Guid dataSourceId)
+    private Task<List<DynamicData>> ListAsync(DynamicQuery query, Guid dataSourceId) => ExecuteAsync(dataSourceId, b => b.Select(query));
+
+    private Task<List<DynamicData>> ExecuteAsync(Guid dataSourceId, Func<PgSqlBuilder, string> sql)
     {
         var builder = new PgSqlBuilder();
-        return _connector.QueryAsync(dataSourceId, builder.Select(query), builder.Parameters);
+        return _connector.QueryAsync(dataSourceId, sql(builder), builder.Parameters);
     }
 }
