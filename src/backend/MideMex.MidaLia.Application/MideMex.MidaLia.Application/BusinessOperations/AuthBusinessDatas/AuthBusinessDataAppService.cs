@@ -15,7 +15,6 @@ using MideMex.MidaLia.BusinessBase;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.Authorizations;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
-using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable.Fields;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessOperations.Authentications;
 using MideMex.MidaLia.BusinessOperations.BusinessDatas;
