@@ -9,5 +9,6 @@ public class MidaLiaDomainModule : AbpModule
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
         context.Services.AddOptions<FileStorageOptions>().BindConfiguration("FileStorage");
+        context.Services.AddHttpClient();
     }
 }

@@ -10,6 +10,7 @@ public class CreateOrUpdateExternalSystemDto
     public string Description { get; set; }
     public string BaseUrl { get; set; }
     public AuthType AuthType { get; set; }
+    public string Credential { get; set; }
 }
 
 public class ExternalSystemDto : CreateOrUpdateExternalSystemDto, IEntityDto<Guid>

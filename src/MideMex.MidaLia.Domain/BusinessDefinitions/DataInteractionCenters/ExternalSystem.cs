@@ -22,6 +22,9 @@ public class ExternalSystem : FullAuditedAggregateRoot<Guid>, IMultiTenant
 
     /// <summary>认证方式</summary>
     public AuthType AuthType { get; set; }
+
+    /// <summary>认证凭据（Basic：用户名:密码；Bearer：令牌）</summary>
+    public string Credential { get; set; }
 }
 
 /// <summary>

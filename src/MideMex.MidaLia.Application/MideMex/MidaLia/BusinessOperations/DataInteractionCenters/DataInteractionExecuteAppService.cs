@@ -1,4 +1,3 @@
-using MideMex.MidaLia.BusinessOperations.BusinessDatas;
 
 namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters;
 
