@@ -19,9 +19,8 @@ using Volo.Abp.Users;
 namespace Volo.Abp.Application.Services
 {
     public interface IApplicationService { }
-    public interface IRemoteService { }
 
-    public abstract class ApplicationService : IApplicationService, IRemoteService, IHasLazyServiceProvider
+    public abstract class ApplicationService : IApplicationService, IHasLazyServiceProvider
     {
         public IAbpLazyServiceProvider LazyServiceProvider { get; set; }
         protected Type LocalizationResource { get; set; }

@@ -13,32 +13,9 @@ namespace Volo.Abp.Application.Dtos
         public TKey Id { get; set; }
     }
 
-    [Serializable]
-    public abstract class CreationAuditedEntityDto<TKey> : EntityDto<TKey>
-    {
-        public DateTime CreationTime { get; set; }
-        public Guid? CreatorId { get; set; }
-    }
-
-    [Serializable]
-    public abstract class AuditedEntityDto<TKey> : CreationAuditedEntityDto<TKey>
-    {
-        public DateTime? LastModificationTime { get; set; }
-        public Guid? LastModifierId { get; set; }
-    }
-
-    [Serializable]
-    public abstract class FullAuditedEntityDto<TKey> : AuditedEntityDto<TKey>
-    {
-        public bool IsDeleted { get; set; }
-        public Guid? DeleterId { get; set; }
-        public DateTime? DeletionTime { get; set; }
-    }
-
     public interface ILimitedResultRequest { int MaxResultCount { get; set; } }
     public interface IPagedResultRequest : ILimitedResultRequest { int SkipCount { get; set; } }
     public interface ISortedResultRequest { string Sorting { get; set; } }
-    public interface IPagedAndSortedResultRequest : IPagedResultRequest, ISortedResultRequest { }
 
     [Serializable]
     public class LimitedResultRequestDto : ILimitedResultRequest
@@ -55,7 +32,7 @@ namespace Volo.Abp.Application.Dtos
     }
 
     [Serializable]
-    public class PagedAndSortedResultRequestDto : PagedResultRequestDto, IPagedAndSortedResultRequest
+    public class PagedAndSortedResultRequestDto : PagedResultRequestDto, ISortedResultRequest
     {
         public virtual string Sorting { get; set; }
     }

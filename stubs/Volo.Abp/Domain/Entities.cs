@@ -31,15 +31,7 @@ namespace Volo.Abp.Domain.Entities
         string ConcurrencyStamp { get; set; }
     }
 
-    public interface IAggregateRoot : IEntity { }
-
-    public abstract class BasicAggregateRoot<TKey> : Entity<TKey>, IAggregateRoot
-    {
-        protected BasicAggregateRoot() { }
-        protected BasicAggregateRoot(TKey id) : base(id) { }
-    }
-
-    public abstract class AggregateRoot<TKey> : BasicAggregateRoot<TKey>, IHasConcurrencyStamp
+    public abstract class AggregateRoot<TKey> : Entity<TKey>, IHasConcurrencyStamp
     {
         public virtual string ConcurrencyStamp { get; set; } = Guid.NewGuid().ToString("N");
         protected AggregateRoot() { }
@@ -76,23 +68,6 @@ namespace Volo.Abp.Domain.Entities.Auditing
         public virtual Guid? CreatorId { get; set; }
         protected CreationAuditedEntity() { }
         protected CreationAuditedEntity(TKey id) : base(id) { }
-    }
-
-    public abstract class AuditedEntity<TKey> : CreationAuditedEntity<TKey>, IAuditedObject
-    {
-        public virtual DateTime? LastModificationTime { get; set; }
-        public virtual Guid? LastModifierId { get; set; }
-        protected AuditedEntity() { }
-        protected AuditedEntity(TKey id) : base(id) { }
-    }
-
-    public abstract class FullAuditedEntity<TKey> : AuditedEntity<TKey>, IFullAuditedObject
-    {
-        public virtual bool IsDeleted { get; set; }
-        public virtual Guid? DeleterId { get; set; }
-        public virtual DateTime? DeletionTime { get; set; }
-        protected FullAuditedEntity() { }
-        protected FullAuditedEntity(TKey id) : base(id) { }
     }
 
     public abstract class CreationAuditedAggregateRoot<TKey> : AggregateRoot<TKey>, ICreationAuditedObject

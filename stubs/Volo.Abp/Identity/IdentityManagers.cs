@@ -168,7 +168,7 @@ namespace Volo.Abp.Identity
         public virtual async Task RemoveRoleFromOrganizationUnitAsync(Guid roleId, Guid ouId) => (await OrganizationUnitRepository.GetAsync(ouId)).RemoveRole(roleId);
     }
 
-    public class IdentityUserDto : FullAuditedEntityDto<Guid>
+    public class IdentityUserDto : EntityDto<Guid>
     {
         public Guid? TenantId { get; set; }
         public string UserName { get; set; }
