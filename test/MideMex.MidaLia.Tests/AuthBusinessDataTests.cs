@@ -57,8 +57,8 @@ public class AuthBusinessDataTests(ApiFixture api)
     {
         await (_setup ??= CreateAsync());
         var id = Guid.NewGuid();
-        await Post("save-page", new { authId = _auth, viewDataList = new[] { new { viewId = _head, businessDataList = new[] { new Row { ["Id"] = id, ["name"] = name, ["DataStatus"] = 1 } },
-            subViewDataList = new[] { new { viewId = _line, businessDataList = qty.Select(q => new Row { ["qty"] = q, ["HeadId"] = id, ["DataStatus"] = 1 }) } } } } });
+        await Post("save-page", new { authId = _auth, viewDataList = new[] { new { viewId = _head, businessDataList = new[] { new Row { ["Id"] = id, ["Name"] = name, ["DataStatus"] = 1 } },
+            subViewDataList = new[] { new { viewId = _line, businessDataList = qty.Select(q => new Row { ["Qty"] = q, ["HeadId"] = id, ["DataStatus"] = 1 }) } } } } });
         return id;
     }
 
@@ -70,15 +70,15 @@ public class AuthBusinessDataTests(ApiFixture api)
         var name = $"{Guid.NewGuid()}";
         var id = await SaveAsync(name, 1, 2);
         var read = await Query(new { viewId = _head, includeSubData = true, filterConditions = Filter("<Head>.<Name>", name) });
-        Assert.Equal(new[] { 1, 2 }, read["subViewDataList"]![0]!["businessDataList"]!.AsArray().Select(a => (int)a!["qty"]).Order());
+        Assert.Equal(new[] { 1, 2 }, read["subViewDataList"]![0]!["businessDataList"]!.AsArray().Select(a => (int)a!["Qty"]).Order());
 
-        await Save(new Row { ["Id"] = id, ["name"] = name + "x", ["DataStatus"] = 2 });
-        var page = await Post("query-page-data", new { authId = _auth, getListViewDatas = new[] { new { viewId = _head, filterConditions = Filter("name", name + "x") } } });
+        await Save(new Row { ["Id"] = id, ["Name"] = name + "x", ["DataStatus"] = 2 });
+        var page = await Post("query-page-data", new { authId = _auth, getListViewDatas = new[] { new { viewId = _head, filterConditions = Filter("Name", name + "x") } } });
         Assert.Equal(id, (Guid)page["viewDataList"]![0]!["businessDataList"]![0]!["Id"]);
         Assert.Empty((await Query(new { viewId = _hidden }))["businessDataList"]!.AsArray());
 
         await Save(new Row { ["Id"] = id, ["DataStatus"] = 3 });
-        Assert.Equal(0, await CountAsync(_head, "name", name + "x"));
+        Assert.Equal(0, await CountAsync(_head, "Name", name + "x"));
     }
 
     [Fact]
@@ -94,11 +94,11 @@ public class AuthBusinessDataTests(ApiFixture api)
     {
         string name = $"{Guid.NewGuid()}", qty = $"{Random.Shared.Next(9, 1 << 30)}";
         await SaveAsync(name, int.Parse(qty));
-        var file = await Post("export-data", new { authId = _auth, getListViewDatas = new[] { new { viewId = _head, includeSubData = true, filterConditions = Filter("name", name) } } });
+        var file = await Post("export-data", new { authId = _auth, getListViewDatas = new[] { new { viewId = _head, includeSubData = true, filterConditions = Filter("Name", name) } } });
 
         var form = new MultipartFormDataContent { { new ByteArrayContent(await File.ReadAllBytesAsync(AppContext.BaseDirectory + file["filePath"])), "file", "a.xlsx" } };
         Assert.Contains("\"isSuccess\":true", await (await api.Client.PostAsync($"{Url}import-data?authId={_auth}", form)).Content.ReadAsStringAsync());
-        Assert.Equal(2, await CountAsync(_head, "name", name));
-        Assert.Equal(2, await CountAsync(_line, "qty", qty));
+        Assert.Equal(2, await CountAsync(_head, "Name", name));
+        Assert.Equal(2, await CountAsync(_line, "Qty", qty));
     }
 }
