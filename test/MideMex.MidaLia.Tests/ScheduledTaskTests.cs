@@ -9,11 +9,12 @@ namespace MideMex.MidaLia.Tests;
 [Collection("api")]
 public class ScheduledTaskTests
 {
+    private readonly ApiFixture _api;
     private readonly HttpClient _client;
-    public ScheduledTaskTests(ApiFixture api) => _client = api.Client;
+    public ScheduledTaskTests(ApiFixture api) => (_api, _client) = (api, api.Client);
 
-    private Task<JsonNode> StatusAsync(string name) =>
-        _client.SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/job-statuses?Name={name}").ContinueWith(t => t.Result["items"][0]);
+    private Task<JsonNode> StatusAsync(string name, HttpClient client = null) =>
+        (client ?? _client).SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/job-statuses?Name={name}").ContinueWith(t => t.Result["items"][0]);
 
     [Fact]
     public async Task Daily_job_is_scheduled_updated_and_unscheduled_when_toggled_off()
@@ -55,26 +56,30 @@ public class ScheduledTaskTests
     public async Task Run_now_records_history_of_its_steps_until_one_fails()
     {
         var name = "run-" + Guid.NewGuid();
-        var id = (string)(await _client.SendJsonAsync(HttpMethod.Post, "/api/app/schedule-job", new
+        await _client.SendJsonAsync(HttpMethod.Post, "/api/app/company/register", new { legalName = name, phoneNo = name, password = "Reg1ster*" });
+        var client = await _api.LoginAsync(name, "Reg1ster*");
+        var job = new
         {
-            name, frequency = 4, customCron = "0 0 3 * * ?",
+            name, isEnabled = true, frequency = 4, customCron = "0 0 3 * * ?",
             steps = new[]
             {
                 new { name = "ok", sortNo = 1, command = "SELECT 1" },
                 new { name = "bad", sortNo = 2, command = "SELECT * FROM no_such_table_issue11" },
                 new { name = "skipped", sortNo = 3, command = "SELECT 3" }
             }
-        }))["id"];
-        await _client.SendJsonAsync(HttpMethod.Post, $"/api/app/schedule-job/{id}/run-job-now");
+        };
+        var id = (string)(await client.SendJsonAsync(HttpMethod.Post, "/api/app/schedule-job", job))["id"];
+        await client.SendJsonAsync(HttpMethod.Put, $"/api/app/schedule-job/{id}", job);
+        await client.SendJsonAsync(HttpMethod.Post, $"/api/app/schedule-job/{id}/run-job-now");
 
         JsonNode history = null;
         for (var i = 0; i < 100 && (int?)history?["status"] is null or 0; i++, await Task.Delay(100))
-            history = (await _client.SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/histories?JobId={id}"))["items"].AsArray().FirstOrDefault();
-        history = await _client.SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/{history!["id"]}/history");
+            history = (await client.SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/histories?JobId={id}"))["items"].AsArray().FirstOrDefault();
+        history = await client.SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/{history!["id"]}/history");
         Assert.Equal(2, (int)history["status"]);
         Assert.Equal(new[] { "bad 2", "ok 1" }, history["stepHistories"].AsArray().Select(s => $"{s["stepName"]} {s["status"]}").Order());
         Assert.Contains("no_such_table_issue11", (string)history["message"]);
-        Assert.Equal(2, (int)(await StatusAsync(name))["status"]);
+        Assert.Equal(2, (int)(await StatusAsync(name, client))["status"]);
     }
 
     [Theory]

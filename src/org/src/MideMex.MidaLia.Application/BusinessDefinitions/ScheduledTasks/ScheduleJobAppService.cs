@@ -69,6 +69,7 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
 
         var entity = ObjectMapper.Map<MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto, ScheduleJob>(input);
         EntityGuidHelper.SetGuidForId(entity, id);
+        TryToSetTenantId(entity);
         entity.CronExpression = _scheduleConverter.ConvertToCronExpression(entity);
 
         await Repository.UpdateAsync(entity, autoSave: true);
