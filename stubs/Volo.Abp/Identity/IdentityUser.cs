@@ -40,8 +40,6 @@ namespace Volo.Abp.Identity
         }
 
         public void SetPasswordHash(string passwordHash) => PasswordHash = passwordHash;
-        public void SetPhoneNumber(string phoneNumber, bool confirmed = false) => PhoneNumber = phoneNumber;
-        public void SetIsActive(bool isActive) => IsActive = isActive;
 
         public void AddRole(Guid roleId)
         {
