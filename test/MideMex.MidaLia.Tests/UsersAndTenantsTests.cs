@@ -126,9 +126,11 @@ public class UsersAndTenantsTests
 
         var again = await _api.CreateClient().PostAsJsonAsync("/api/app/company/register", register);
         Assert.Contains("已注册", await again.Content.ReadAsStringAsync());
-        var other = register with { legalName = "Other " + name };
+        var samePhone = await _api.CreateClient().PostAsJsonAsync("/api/app/company/register", register with { legalName = "Other " + name });
+        Assert.Contains("已被注册为用户名", await samePhone.Content.ReadAsStringAsync());
+        var other = register with { legalName = "Other " + name, phoneNo = phone + "1" };
         await _api.CreateClient().SendJsonAsync(HttpMethod.Post, "/api/app/company/register", other);
-        var sameTenantName = await _api.CreateClient().PostAsJsonAsync("/api/app/company/register", other);
+        var sameTenantName = await _api.CreateClient().PostAsJsonAsync("/api/app/company/register", other with { phoneNo = phone + "2" });
         Assert.Equal(HttpStatusCode.Forbidden, sameTenantName.StatusCode);
     }
 }
