@@ -137,7 +137,7 @@ public class AuthorizationAppService(
         //以防万一
         if (toDeleteIds.Count > 0)
         {
-            await repository.DeleteAsync(a => toDeleteIds.Contains(a.Id) || a.AuthorizationScopeType == input.AuthorizationScopeType && a.AuthorizationScopeId == input.AuthorizationScopeId && toDeleteIds.Contains(a.AuthorizationDefinitionId), true);
+            await repository.DeleteAsync(a => toDeleteIds.Contains(a.Id) || a.AuthorizationScopeType == input.AuthorizationScopeType && a.AuthorizationScopeId == input.AuthorizationScopeId && a.BusinessMenuId == Guid.Empty && toDeleteIds.Contains(a.AuthorizationDefinitionId), true);
         }
         if (toAdd.Count > 0)
         {

@@ -22,10 +22,12 @@ public class AuthorizationTests
     {
         var module = (string)(await Send(HttpMethod.Post, "/api/app/application-module", new { title = "Auth", sortNo = 1 }))["id"];
         var other = (string)(await Send(HttpMethod.Post, "/api/app/application-module", new { title = "Other", sortNo = 2 }))["id"];
-        var page = Guid.NewGuid();
+        Guid page = Guid.NewGuid(), page2 = Guid.NewGuid();
         var parent = (string)(await Send(HttpMethod.Post, "/api/app/business-menu", new { appModuleId = module, title = "Sales" }))["id"];
         await Send(HttpMethod.Post, "/api/app/business-menu", new { appModuleId = module, parentMenuId = parent, title = "Orders", businessMenuType = 1, associateKey = page });
-        var opened = await Send(HttpMethod.Post, "/api/app/authorization-definition", new { appModuleId = other, name = "Open", authorizationScope = Guid.NewGuid() });
+        var opened = await Send(HttpMethod.Post, "/api/app/authorization-definition", new { appModuleId = other, name = "Open", authorizationScope = page2 });
+        var parent2 = (string)(await Send(HttpMethod.Post, "/api/app/business-menu", new { appModuleId = other, title = "Open" }))["id"];
+        await Send(HttpMethod.Post, "/api/app/business-menu", new { appModuleId = other, parentMenuId = parent2, title = "Opened", businessMenuType = 1, associateKey = page2 });
         var definition = await Send(HttpMethod.Post, "/api/app/authorization-definition", new
         {
             appModuleId = module, name = "Edit orders", authorizationScope = page, authorizationScopeTitle = "Orders", pageId = page,
@@ -88,6 +90,17 @@ public class AuthorizationTests
         Assert.False((bool)revoked["isAuthorization"]);
         Assert.Empty((await Send(HttpMethod.Get, $"/api/app/auth-menus/auth-menus?AppModuleId={module}")).AsArray());
         Assert.DoesNotContain(other, (await Send(HttpMethod.Get, "/api/app/auth-menus/auth-app-module-list")).AsArray().Select(m => (string)m!["id"]));
+    }
+
+    [Fact]
+    public async Task Revoke_keeps_the_menu_grant_of_the_page_a_button_opens()
+    {
+        var (module, _, other) = await SetupAsync();
+        await GrantAsync(other, true);
+        await GrantAsync(module, true);
+        await GrantAsync(module, false);
+        var tree = await Send(HttpMethod.Get, $"/api/app/authorization/authorization?scopeType=2&scopeId={await AdminRoleIdAsync()}");
+        Assert.True((bool)Scope(ModuleNode(tree, other))!["isAuthorization"]);
     }
 
     [Fact]

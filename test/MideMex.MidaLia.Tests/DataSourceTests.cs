@@ -160,8 +160,10 @@ public class DataSourceTests
         var created = await _client.SendJsonAsync(Post, "/api/app/data-factory", factory);
         Assert.Equal("issue6_customer", (string)created["dataFactoryQuery"]!["subQuery"]!["subQuery"]!["tableName"]);
         created["title"] = "Sales 2";
-        Assert.Equal("Sales 2", (string)(await _client.SendJsonAsync(HttpMethod.Put, $"/api/app/data-factory/{created["id"]}", created))["title"]);
-        await _client.SendJsonAsync(Post, $"/api/app/data-factory/submit-data-factory?input={created["id"]}");
+        var id = (string)created["id"];
+        created.AsObject().Remove("id");
+        Assert.Equal("Sales 2", (string)(await _client.SendJsonAsync(HttpMethod.Put, $"/api/app/data-factory/{id}", created))["title"]);
+        await _client.SendJsonAsync(Post, $"/api/app/data-factory/submit-data-factory?input={id}");
         Assert.Equal("""[{"name":"Customer","dataType":"character varying(20)"},{"name":"Total","dataType":"integer"}]""", await SchemaAsync("view-fields", "issue6_sales"));
         Assert.Contains("issue6_sales", await SchemaAsync("system-view", "sales"));
     }

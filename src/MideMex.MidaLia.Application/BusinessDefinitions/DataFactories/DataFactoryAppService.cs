@@ -93,6 +93,7 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
       
 
         var entity = await MapToEntityAsync(input);
+        entity.SetGuidForId(id);
         var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
         var res = new DataFactoryResolver(entity, p.Id);
         entity.DataFactoryQuery = res.Resolver();
