@@ -114,6 +114,10 @@ namespace MideMex.MidaLia.BusinessBases.Company
                 {
                     throw new Exception($"公司：{input.LegalName}  已注册，请勿重复注册");
                 }
+                if (await _identityUserManager.FindByNameAsync(input.PhoneNo) != null)
+                {
+                    throw new Exception($"手机号 {input.PhoneNo} 已被注册为用户名");
+                }
             }
 
             //1、创建租户
@@ -153,10 +157,6 @@ namespace MideMex.MidaLia.BusinessBases.Company
                     .WithProperty("AdminEmail", input.Email)
                     .WithProperty("AdminPassword", input.Password));
 
-                if (await _identityUserManager.FindByNameAsync(input.PhoneNo) != null)
-                {
-                    throw new Exception($"手机号 {input.PhoneNo} 已被注册为用户名");
-                }
 
                 IdentityUser newUser = new IdentityUser(GuidGenerator.Create(), input.PhoneNo, input.PhoneNo + "@company.example", CurrentTenant.Id)
                 {
