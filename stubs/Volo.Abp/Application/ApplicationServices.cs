@@ -24,7 +24,6 @@ namespace Volo.Abp.Application.Services
     {
         public IAbpLazyServiceProvider LazyServiceProvider { get; set; }
         protected Type LocalizationResource { get; set; }
-        protected Type ObjectMapperContext { get; set; }
 
         protected IObjectMapper ObjectMapper => LazyServiceProvider.LazyGetRequiredService<IObjectMapper>();
         protected ICurrentUser CurrentUser => LazyServiceProvider.LazyGetRequiredService<ICurrentUser>();
@@ -206,7 +205,6 @@ namespace Volo.Abp.Domain.Services
         public IAbpLazyServiceProvider LazyServiceProvider { get; set; }
         protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetRequiredService<IGuidGenerator>();
         protected ICurrentTenant CurrentTenant => LazyServiceProvider.LazyGetRequiredService<ICurrentTenant>();
-        protected IAsyncQueryableExecuter AsyncExecuter => LazyServiceProvider.LazyGetRequiredService<IAsyncQueryableExecuter>();
         protected ILogger Logger => LazyServiceProvider.LazyGetService<ILoggerFactory>()?.CreateLogger(GetType().FullName) ?? NullLogger.Instance;
     }
 }
@@ -219,8 +217,6 @@ namespace Volo.Abp.Linq
     {
         Task<List<T>> ToListAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
         Task<int> CountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
-        Task<T> FirstOrDefaultAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
-        Task<bool> AnyAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
     }
 
     /// <summary>Runs EF Core queries asynchronously and in-memory ones as they are.</summary>
@@ -229,7 +225,5 @@ namespace Volo.Abp.Linq
         private static bool IsEf<T>(IQueryable<T> q) => q.Provider is Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider;
         public Task<List<T>> ToListAsync<T>(IQueryable<T> q, CancellationToken ct = default) => IsEf(q) ? q.ToListAsync(ct) : Task.FromResult(q.ToList());
         public Task<int> CountAsync<T>(IQueryable<T> q, CancellationToken ct = default) => IsEf(q) ? q.CountAsync(ct) : Task.FromResult(q.Count());
-        public Task<T> FirstOrDefaultAsync<T>(IQueryable<T> q, CancellationToken ct = default) => IsEf(q) ? q.FirstOrDefaultAsync(ct) : Task.FromResult(q.FirstOrDefault());
-        public Task<bool> AnyAsync<T>(IQueryable<T> q, CancellationToken ct = default) => IsEf(q) ? q.AnyAsync(ct) : Task.FromResult(q.Any());
     }
 }

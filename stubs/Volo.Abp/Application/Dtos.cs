@@ -1,14 +1,10 @@
 // Stand-in for the ABP framework (Volo.Abp.Application.Dtos): the DTO base types.
 namespace Volo.Abp.Application.Dtos
 {
-    public interface IEntityDto { }
-    public interface IEntityDto<TKey> : IEntityDto { TKey Id { get; set; } }
+    public interface IEntityDto<TKey> { TKey Id { get; set; } }
 
     [Serializable]
-    public abstract class EntityDto : IEntityDto { }
-
-    [Serializable]
-    public abstract class EntityDto<TKey> : EntityDto, IEntityDto<TKey>
+    public abstract class EntityDto<TKey> : IEntityDto<TKey>
     {
         public TKey Id { get; set; }
     }
@@ -21,7 +17,6 @@ namespace Volo.Abp.Application.Dtos
     public class LimitedResultRequestDto : ILimitedResultRequest
     {
         public static int DefaultMaxResultCount { get; set; } = 10;
-        public static int MaxMaxResultCount { get; set; } = 1000;
         public virtual int MaxResultCount { get; set; } = DefaultMaxResultCount;
     }
 

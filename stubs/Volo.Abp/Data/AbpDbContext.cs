@@ -83,12 +83,6 @@ namespace Volo.Abp.EntityFrameworkCore
             return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
         }
 
-        public override int SaveChanges(bool acceptAllChangesOnSuccess)
-        {
-            ApplyAbpConcepts();
-            return base.SaveChanges(acceptAllChangesOnSuccess);
-        }
-
         protected virtual void ApplyAbpConcepts()
         {
             var now = DateTime.Now;

@@ -40,13 +40,9 @@ namespace Volo.Abp.Domain.Entities
 
     public class EntityNotFoundException : Exception
     {
-        public Type EntityType { get; }
-        public object Id { get; }
         public EntityNotFoundException(Type entityType, object id = null)
             : base(id == null ? $"There is no such an entity given id. Entity type: {entityType.FullName}" : $"There is no such an entity. Entity type: {entityType.FullName}, id: {id}")
         {
-            EntityType = entityType;
-            Id = id;
         }
     }
 

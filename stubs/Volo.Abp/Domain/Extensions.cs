@@ -14,12 +14,9 @@ namespace System.Collections.Generic
 {
     public static class AbpCollectionExtensions
     {
-        public static bool IsNullOrEmpty<T>(this ICollection<T> source) => source == null || source.Count <= 0;
         public static string JoinAsString<T>(this IEnumerable<T> source, string separator) => string.Join(separator, source);
 
         public static TValue GetOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
-            => dictionary.TryGetValue(key, out var value) ? value : default;
-        public static TValue GetOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => dictionary.TryGetValue(key, out var value) ? value : default;
 
         public static IList<T> RemoveAll<T>(this ICollection<T> source, Func<T, bool> predicate)
@@ -27,11 +24,6 @@ namespace System.Collections.Generic
             var items = source.Where(predicate).ToList();
             foreach (var item in items) source.Remove(item);
             return items;
-        }
-
-        public static void AddRange<T>(this ICollection<T> source, IEnumerable<T> items)
-        {
-            foreach (var item in items) source.Add(item);
         }
     }
 }
@@ -44,14 +36,10 @@ namespace System.Linq
     {
         public static IQueryable<T> WhereIf<T>(this IQueryable<T> query, bool condition, Expression<Func<T, bool>> predicate)
             => condition ? query.Where(predicate) : query;
-        public static IEnumerable<T> WhereIf<T>(this IEnumerable<T> source, bool condition, Func<T, bool> predicate)
-            => condition ? source.Where(predicate) : source;
 
         public static IQueryable<T> PageBy<T>(this IQueryable<T> query, int skipCount, int maxResultCount)
             => query.Skip(skipCount).Take(maxResultCount);
         public static IQueryable<T> PageBy<T>(this IQueryable<T> query, IPagedResultRequest pagedResultRequest)
             => query.PageBy(pagedResultRequest.SkipCount, pagedResultRequest.MaxResultCount);
-        public static IEnumerable<T> PageBy<T>(this IEnumerable<T> source, int skipCount, int maxResultCount)
-            => source.Skip(skipCount).Take(maxResultCount);
     }
 }

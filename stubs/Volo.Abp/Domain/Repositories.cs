@@ -5,15 +5,11 @@ using Volo.Abp.Domain.Entities;
 
 namespace Volo.Abp.Domain.Repositories
 {
-    public interface IRepository { }
-
-    public interface IReadOnlyRepository<TEntity> : IRepository where TEntity : class, IEntity
+    public interface IReadOnlyRepository<TEntity> where TEntity : class, IEntity
     {
         Task<IQueryable<TEntity>> GetQueryableAsync();
         Task<List<TEntity>> GetListAsync(bool includeDetails = false, CancellationToken cancellationToken = default);
         Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default);
-        Task<long> GetCountAsync(CancellationToken cancellationToken = default);
-        Task<List<TEntity>> GetPagedListAsync(int skipCount, int maxResultCount, string sorting, bool includeDetails = false, CancellationToken cancellationToken = default);
         Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate, CancellationToken cancellationToken = default);
         Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default);
         Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default);
@@ -31,7 +27,6 @@ namespace Volo.Abp.Domain.Repositories
         Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
         Task InsertManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
         Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
-        Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
         Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
         Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false, CancellationToken cancellationToken = default);
         Task DeleteManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
@@ -59,11 +54,6 @@ namespace Volo.Abp.Domain.Repositories
 
         public virtual Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default)
             => DbSet.Where(predicate).ToListAsync(cancellationToken);
-
-        public virtual Task<long> GetCountAsync(CancellationToken cancellationToken = default) => DbSet.LongCountAsync(cancellationToken);
-
-        public virtual Task<List<TEntity>> GetPagedListAsync(int skipCount, int maxResultCount, string sorting, bool includeDetails = false, CancellationToken cancellationToken = default)
-            => (string.IsNullOrWhiteSpace(sorting) ? (IQueryable<TEntity>)DbSet : System.Linq.Dynamic.Core.DynamicQueryableExtensions.OrderBy((IQueryable<TEntity>)DbSet, sorting)).Skip(skipCount).Take(maxResultCount).ToListAsync(cancellationToken);
 
         public virtual Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate, CancellationToken cancellationToken = default)
             => DbSet.FirstOrDefaultAsync(predicate, cancellationToken);
@@ -124,12 +114,6 @@ namespace Volo.Abp.Domain.Repositories
                 }
                 foreach (var item in newItems) { items.Add(item); DbContext.Add(item); }
             }
-        }
-
-        public virtual async Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
-        {
-            foreach (var entity in entities) await UpdateAsync(entity, false, cancellationToken);
-            if (autoSave) await DbContext.SaveChangesAsync(cancellationToken);
         }
 
         public virtual async Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)

@@ -88,25 +88,21 @@ namespace Volo.Abp.MultiTenancy
     public interface ICurrentTenant
     {
         Guid? Id { get; }
-        string Name { get; }
-        bool IsAvailable { get; }
         IDisposable Change(Guid? id, string name = null);
     }
 
     public class CurrentTenant : ICurrentTenant, ITransientDependency
     {
-        private static readonly AsyncLocal<(bool Changed, Guid? Id, string Name)> Override = new();
+        private static readonly AsyncLocal<(bool Changed, Guid? Id)> Override = new();
         private readonly Volo.Abp.Users.ICurrentUser _currentUser;
         public CurrentTenant(Volo.Abp.Users.ICurrentUser currentUser) => _currentUser = currentUser;
 
         public Guid? Id => Override.Value.Changed ? Override.Value.Id : _currentUser.TenantId;
-        public string Name => Override.Value.Changed ? Override.Value.Name : null;
-        public bool IsAvailable => Id.HasValue;
 
         public IDisposable Change(Guid? id, string name = null)
         {
             var previous = Override.Value;
-            Override.Value = (true, id, name);
+            Override.Value = (true, id);
             return new DisposeAction(() => Override.Value = previous);
         }
     }
@@ -136,7 +132,6 @@ namespace Volo.Abp.Data
     public interface IDataFilter
     {
         IDisposable Disable<TFilter>() where TFilter : class;
-        IDisposable Enable<TFilter>() where TFilter : class;
         bool IsEnabled<TFilter>() where TFilter : class;
     }
 
@@ -146,7 +141,6 @@ namespace Volo.Abp.Data
 
         public bool IsEnabled<TFilter>() where TFilter : class => States.Value == null || !States.Value.TryGetValue(typeof(TFilter), out var on) || on;
         public IDisposable Disable<TFilter>() where TFilter : class => Set(typeof(TFilter), false);
-        public IDisposable Enable<TFilter>() where TFilter : class => Set(typeof(TFilter), true);
 
         private static IDisposable Set(Type filter, bool enabled)
         {
@@ -211,9 +205,6 @@ namespace Volo.Abp.Uow
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Interface)]
     public class UnitOfWorkAttribute : Attribute
     {
-        public bool IsDisabled { get; set; }
-        public UnitOfWorkAttribute() { }
-        public UnitOfWorkAttribute(bool isTransactional) { }
     }
 }
 

@@ -23,7 +23,6 @@ namespace Volo.Abp.Account
     {
         public string UserNameOrEmailAddress { get; set; }
         public string Password { get; set; }
-        public bool RememberMe { get; set; }
     }
 
     [ApiController]
@@ -54,13 +53,6 @@ namespace Volo.Abp.Account
                 new ClaimsPrincipal(new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme)));
             return Ok(new { result = 1, description = "Success", userId = user.Id, tenantId = user.TenantId });
         }
-
-        [HttpGet("logout")]
-        public async Task<IActionResult> Logout()
-        {
-            await HttpContext.SignOutAsync(CookieAuthenticationDefaults.AuthenticationScheme);
-            return NoContent();
-        }
     }
 }
 
@@ -88,7 +80,7 @@ namespace Volo.Abp.Identity
             var role = await roles.FirstOrDefaultAsync(r => r.TenantId == context.TenantId && r.NormalizedName == "ADMIN");
             if (role == null)
             {
-                role = new IdentityRole(_guidGenerator.Create(), AdminName, context.TenantId) { IsStatic = true, IsPublic = true };
+                role = new IdentityRole(_guidGenerator.Create(), AdminName, context.TenantId);
                 await _dbContext.AddAsync(role);
             }
             if (await users.AnyAsync(u => u.TenantId == context.TenantId && u.NormalizedUserName == "ADMIN")) return;

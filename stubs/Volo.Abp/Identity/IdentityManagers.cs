@@ -173,7 +173,6 @@ namespace Volo.Abp.Identity
         public Guid? TenantId { get; set; }
         public string UserName { get; set; }
         public string Name { get; set; }
-        public string Surname { get; set; }
         public string Email { get; set; }
         public string PhoneNumber { get; set; }
         public bool IsActive { get; set; }
@@ -182,9 +181,6 @@ namespace Volo.Abp.Identity
     public class IdentityRoleDto : EntityDto<Guid>
     {
         public string Name { get; set; }
-        public bool IsDefault { get; set; }
-        public bool IsStatic { get; set; }
-        public bool IsPublic { get; set; }
     }
 
     public class IdentityApplicationModuleAutoMapperProfile : global::AutoMapper.Profile

@@ -13,7 +13,6 @@ namespace Volo.Abp.Identity
         public virtual string UserName { get; protected internal set; }
         public virtual string NormalizedUserName { get; protected internal set; }
         public virtual string Name { get; set; }
-        public virtual string Surname { get; set; }
         public virtual string Email { get; protected internal set; }
         public virtual string NormalizedEmail { get; protected internal set; }
         public virtual string PasswordHash { get; protected internal set; }
@@ -40,8 +39,6 @@ namespace Volo.Abp.Identity
         }
 
         public void SetPasswordHash(string passwordHash) => PasswordHash = passwordHash;
-        public void SetPhoneNumber(string phoneNumber, bool confirmed = false) => PhoneNumber = phoneNumber;
-        public void SetIsActive(bool isActive) => IsActive = isActive;
 
         public void AddRole(Guid roleId)
         {
@@ -68,9 +65,6 @@ namespace Volo.Abp.Identity
         public virtual Guid? TenantId { get; protected set; }
         public virtual string Name { get; protected internal set; }
         public virtual string NormalizedName { get; protected internal set; }
-        public virtual bool IsDefault { get; set; }
-        public virtual bool IsStatic { get; set; }
-        public virtual bool IsPublic { get; set; }
 
         protected IdentityRole() { }
 

@@ -30,17 +30,10 @@ namespace Volo.Abp.AutoMapper
             this IMappingExpression<TSource, TDestination> mappingExpression, Expression<Func<TDestination, TMember>> destinationMember)
             => mappingExpression.ForMember(destinationMember, opts => opts.Ignore());
 
-        public static IMappingExpression<TSource, TDestination> IgnoreCreationAuditedObjectProperties<TSource, TDestination>(this IMappingExpression<TSource, TDestination> e)
-            where TDestination : Volo.Abp.Auditing.ICreationAuditedObject
-            => e.ForMember(x => x.CreationTime, o => o.Ignore()).ForMember(x => x.CreatorId, o => o.Ignore());
-
-        public static IMappingExpression<TSource, TDestination> IgnoreAuditedObjectProperties<TSource, TDestination>(this IMappingExpression<TSource, TDestination> e)
-            where TDestination : Volo.Abp.Auditing.IAuditedObject
-            => e.IgnoreCreationAuditedObjectProperties().ForMember(x => x.LastModificationTime, o => o.Ignore()).ForMember(x => x.LastModifierId, o => o.Ignore());
-
         public static IMappingExpression<TSource, TDestination> IgnoreFullAuditedObjectProperties<TSource, TDestination>(this IMappingExpression<TSource, TDestination> e)
             where TDestination : Volo.Abp.Auditing.IFullAuditedObject
-            => e.IgnoreAuditedObjectProperties().ForMember(x => x.IsDeleted, o => o.Ignore()).ForMember(x => x.DeleterId, o => o.Ignore()).ForMember(x => x.DeletionTime, o => o.Ignore());
+            => e.Ignore(x => x.CreationTime).Ignore(x => x.CreatorId).Ignore(x => x.LastModificationTime).Ignore(x => x.LastModifierId)
+                .Ignore(x => x.IsDeleted).Ignore(x => x.DeleterId).Ignore(x => x.DeletionTime);
     }
 
     public class AutoMapperObjectMapper : Volo.Abp.ObjectMapping.IObjectMapper, ISingletonDependency

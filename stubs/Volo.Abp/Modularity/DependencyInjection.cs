@@ -13,7 +13,6 @@ namespace Volo.Abp.DependencyInjection
     {
         T LazyGetRequiredService<T>();
         T LazyGetService<T>();
-        object LazyGetRequiredService(Type serviceType);
     }
 
     public class AbpLazyServiceProvider : IAbpLazyServiceProvider

@@ -22,11 +22,8 @@ namespace Volo.Abp.Modularity
     public abstract class AbpModule
     {
         protected internal ServiceConfigurationContext ServiceConfigurationContext { get; internal set; }
-        public virtual void PreConfigureServices(ServiceConfigurationContext context) { }
         public virtual void ConfigureServices(ServiceConfigurationContext context) { }
-        public virtual Task ConfigureServicesAsync(ServiceConfigurationContext context) { ConfigureServices(context); return Task.CompletedTask; }
-        public virtual void OnApplicationInitialization(ApplicationInitializationContext context) { }
-        public virtual Task OnApplicationInitializationAsync(ApplicationInitializationContext context) { OnApplicationInitialization(context); return Task.CompletedTask; }
+        public virtual Task OnApplicationInitializationAsync(ApplicationInitializationContext context) => Task.CompletedTask;
 
         protected void Configure<TOptions>(Action<TOptions> configureOptions) where TOptions : class
             => ServiceConfigurationContext.Services.Configure(configureOptions);
@@ -84,10 +81,9 @@ namespace Microsoft.Extensions.DependencyInjection
                 list.Modules.Add(module);
             }
             services.AddSingleton(list);
-            foreach (var module in list.Modules) module.PreConfigureServices(context);
             foreach (var assembly in list.Modules.Select(m => m.GetType().Assembly).Distinct())
                 services.AddConventionalServices(assembly);
-            foreach (var module in list.Modules) await module.ConfigureServicesAsync(context);
+            foreach (var module in list.Modules) module.ConfigureServices(context);
         }
 
         public static async Task InitializeApplicationAsync(this WebApplication app)
