@@ -62,8 +62,6 @@ namespace Volo.Abp.Domain.Entities.Auditing
     {
         public virtual DateTime CreationTime { get; set; }
         public virtual Guid? CreatorId { get; set; }
-        protected CreationAuditedEntity() { }
-        protected CreationAuditedEntity(TKey id) : base(id) { }
     }
 
     public abstract class CreationAuditedAggregateRoot<TKey> : AggregateRoot<TKey>, ICreationAuditedObject

@@ -35,7 +35,6 @@ namespace Volo.Abp.Domain.Repositories
     public interface IRepository<TEntity, TKey> : IRepository<TEntity>, IReadOnlyRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>
     {
         Task DeleteAsync(TKey id, bool autoSave = false, CancellationToken cancellationToken = default);
-        Task DeleteManyAsync(IEnumerable<TKey> ids, bool autoSave = false, CancellationToken cancellationToken = default);
     }
 
     public interface IBasicRepository<TEntity, TKey> : IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey> { }
@@ -153,12 +152,6 @@ namespace Volo.Abp.Domain.Repositories
         {
             var entity = await FindAsync(id, cancellationToken: cancellationToken);
             if (entity != null) await DeleteAsync(entity, autoSave, cancellationToken);
-        }
-
-        public virtual async Task DeleteManyAsync(IEnumerable<TKey> ids, bool autoSave = false, CancellationToken cancellationToken = default)
-        {
-            foreach (var id in ids) await DeleteAsync(id, false, cancellationToken);
-            if (autoSave) await DbContext.SaveChangesAsync(cancellationToken);
         }
     }
 }
