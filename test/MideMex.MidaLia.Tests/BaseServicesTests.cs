@@ -58,6 +58,7 @@ public class BaseServicesTests
         Assert.Contains(dictionary["items"]!.AsArray(), i => (string)i!["name"] == "YearMonthDay" && (int)i["value"] == 3);
         var list = await _api.Client.SendJsonAsync(HttpMethod.Get, "/api/app/sys-dictionaries?NameSpace=MideMex.MidaLia.SystemDictionaries.DocumentNumbers");
         Assert.Equal("DocumentNumberDateType", (string)list["items"]!.AsArray().Single()!["id"]);
+        Assert.Equal(1, (int)list["totalCount"]);
         Assert.Equal(HttpStatusCode.NotFound, (await _api.Client.GetAsync("/api/app/sys-dictionaries/NoSuchEnum")).StatusCode);
     }
 

@@ -72,10 +72,10 @@ public class SysDictionariesAppService : MidaLiaAppService, ISysDictionaryAppSer
     public async Task<PagedResultDto<SysDictionaryDto>> GetListAsync(GetListSysDictionaryDto input)
     {
         await CheckGetListPolicyAsync();
-        var query = _manager.GetList().AsQueryable();
+        var query = _manager.GetList().AsQueryable().WhereIf(!string.IsNullOrEmpty(input.NameSpace),
+                a => a.NameSpace.Equals(input.NameSpace));
 
-        var param = query.WhereIf(!string.IsNullOrEmpty(input.NameSpace),
-                a => a.NameSpace.Equals(input.NameSpace))
+        var param = query
             .PageBy(input.SkipCount, input.MaxResultCount).ToList();
 
         var result = ObjectMapper.Map<List<SysDictionary>, List<SysDictionaryDto>>(param);
