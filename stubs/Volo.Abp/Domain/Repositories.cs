@@ -5,15 +5,11 @@ using Volo.Abp.Domain.Entities;
 
 namespace Volo.Abp.Domain.Repositories
 {
-    public interface IRepository { }
-
-    public interface IReadOnlyRepository<TEntity> : IRepository where TEntity : class, IEntity
+    public interface IReadOnlyRepository<TEntity> where TEntity : class, IEntity
     {
         Task<IQueryable<TEntity>> GetQueryableAsync();
         Task<List<TEntity>> GetListAsync(bool includeDetails = false, CancellationToken cancellationToken = default);
         Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default);
-        Task<long> GetCountAsync(CancellationToken cancellationToken = default);
-        Task<List<TEntity>> GetPagedListAsync(int skipCount, int maxResultCount, string sorting, bool includeDetails = false, CancellationToken cancellationToken = default);
         Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate, CancellationToken cancellationToken = default);
         Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default);
         Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default);
@@ -31,7 +27,6 @@ namespace Volo.Abp.Domain.Repositories
         Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
         Task InsertManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
         Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
-        Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
         Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
         Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false, CancellationToken cancellationToken = default);
         Task DeleteManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
@@ -40,7 +35,6 @@ namespace Volo.Abp.Domain.Repositories
     public interface IRepository<TEntity, TKey> : IRepository<TEntity>, IReadOnlyRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>
     {
         Task DeleteAsync(TKey id, bool autoSave = false, CancellationToken cancellationToken = default);
-        Task DeleteManyAsync(IEnumerable<TKey> ids, bool autoSave = false, CancellationToken cancellationToken = default);
     }
 
     public interface IBasicRepository<TEntity, TKey> : IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey> { }
@@ -59,11 +53,6 @@ namespace Volo.Abp.Domain.Repositories
 
         public virtual Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default)
             => DbSet.Where(predicate).ToListAsync(cancellationToken);
-
-        public virtual Task<long> GetCountAsync(CancellationToken cancellationToken = default) => DbSet.LongCountAsync(cancellationToken);
-
-        public virtual Task<List<TEntity>> GetPagedListAsync(int skipCount, int maxResultCount, string sorting, bool includeDetails = false, CancellationToken cancellationToken = default)
-            => (string.IsNullOrWhiteSpace(sorting) ? (IQueryable<TEntity>)DbSet : System.Linq.Dynamic.Core.DynamicQueryableExtensions.OrderBy((IQueryable<TEntity>)DbSet, sorting)).Skip(skipCount).Take(maxResultCount).ToListAsync(cancellationToken);
 
         public virtual Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate, CancellationToken cancellationToken = default)
             => DbSet.FirstOrDefaultAsync(predicate, cancellationToken);
@@ -126,12 +115,6 @@ namespace Volo.Abp.Domain.Repositories
             }
         }
 
-        public virtual async Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
-        {
-            foreach (var entity in entities) await UpdateAsync(entity, false, cancellationToken);
-            if (autoSave) await DbContext.SaveChangesAsync(cancellationToken);
-        }
-
         public virtual async Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
             DbSet.Remove(entity);
@@ -169,12 +152,6 @@ namespace Volo.Abp.Domain.Repositories
         {
             var entity = await FindAsync(id, cancellationToken: cancellationToken);
             if (entity != null) await DeleteAsync(entity, autoSave, cancellationToken);
-        }
-
-        public virtual async Task DeleteManyAsync(IEnumerable<TKey> ids, bool autoSave = false, CancellationToken cancellationToken = default)
-        {
-            foreach (var id in ids) await DeleteAsync(id, false, cancellationToken);
-            if (autoSave) await DbContext.SaveChangesAsync(cancellationToken);
         }
     }
 }
