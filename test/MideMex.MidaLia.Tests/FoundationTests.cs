@@ -15,12 +15,13 @@ public class FoundationTests
     public async Task Application_module_is_created_listed_updated_read_and_deleted()
     {
         var client = _api.Client;
+        var before = (int)(await client.SendJsonAsync(HttpMethod.Get, "/api/app/application-module"))["totalCount"];
         var created = await client.SendJsonAsync(HttpMethod.Post, "/api/app/application-module", new { title = "CRM", sortNo = 2 });
         var id = (string)created["id"];
-        await client.SendJsonAsync(HttpMethod.Post, "/api/app/application-module", new { title = "ERP", sortNo = 1 });
+        await client.SendJsonAsync(HttpMethod.Post, "/api/app/application-module", new { title = "ERP", sortNo = -1000 });
 
         var list = await client.SendJsonAsync(HttpMethod.Get, "/api/app/application-module?Sorting=SortNo&MaxResultCount=1");
-        Assert.Equal(2, (int)list["totalCount"]);
+        Assert.Equal(before + 2, (int)list["totalCount"]);
         Assert.Equal("ERP", (string)list["items"]![0]!["title"]);
 
         await client.SendJsonAsync(HttpMethod.Put, $"/api/app/application-module/{id}", new { title = "CRM 2", sortNo = 3 });
