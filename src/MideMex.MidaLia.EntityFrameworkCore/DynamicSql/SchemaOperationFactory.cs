@@ -57,12 +57,12 @@ public class SchemaOperationFactory : ISchemaOperationFactory, ITransientDepende
     {
         var table = PgSqlBuilder.Quote(tableName);
         var columns = (await GetTableFields(tableName, dataSourceId)).ToDictionary(a => a.Name, a => a.DataType);
-        var ordered = fields.OrderBy(a => a.SortNo).Select(a => (Column: PgSqlBuilder.Quote(a.Code), a.Code, Type: PgSqlBuilder.ColumnType(a.DataType, a.Length))).ToList();
+        var ordered = fields.OrderBy(a => a.SortNo).Select(a => (Column: PgSqlBuilder.Quote(a.Code), a.Code, Type: PgSqlBuilder.ColumnType(a.DataType, a.Length), Default: a.Code == "IsDeleted" ? " DEFAULT false" : "")).ToList();
         if (columns.Count == 0)
         {
             await _connector.ExecuteAsync(dataSourceId, new[]
             {
-                $"CREATE TABLE {table} ({string.Join(", ", ordered.Select(a => $"{a.Column} {a.Type}{(a.Code == "Id" ? " PRIMARY KEY" : "")}"))})"
+                $"CREATE TABLE {table} ({string.Join(", ", ordered.Select(a => $"{a.Column} {a.Type}{a.Default}{(a.Code == "Id" ? " PRIMARY KEY" : "")}"))})"
             });
             return;
         }
@@ -70,7 +70,7 @@ public class SchemaOperationFactory : ISchemaOperationFactory, ITransientDepende
         await _connector.ExecuteAsync(dataSourceId, ordered.Where(a => !columns.TryGetValue(a.Code, out var type) || type != a.Type)
             .Select(a => columns.ContainsKey(a.Code)
                 ? $"ALTER TABLE {table} ALTER COLUMN {a.Column} TYPE {a.Type} USING CAST({a.Column} AS {a.Type})"
-                : $"ALTER TABLE {table} ADD COLUMN {a.Column} {a.Type}"));
+                : $"ALTER TABLE {table} ADD COLUMN {a.Column} {a.Type}{a.Default}"));
     }
 
     public async Task CreateOrReplaceView(string viewName, DynamicQuery query, Guid dataSourceId)
