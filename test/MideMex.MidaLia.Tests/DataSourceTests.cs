@@ -106,13 +106,15 @@ public class DataSourceTests
 
         var fields = table["dataTableFields"]!.AsArray();
         fields[1]!["length"] = 50;
-        fields.Insert(0, JsonNode.Parse("""{"title":"Price","code":"Price","dataType":2,"sortNo":9}"""));
+        var price = Guid.NewGuid();
+        fields.Insert(0, JsonNode.Parse($$"""{"id":"{{price}}","title":"Price","code":"Price","dataType":2,"sortNo":9}"""));
         await _client.SendJsonAsync(Put, $"/api/app/data-table-definition/{table["id"]}",
             new { title = "issue6_item", code = "issue6_item", dataTableModuleId = table["dataTableModuleId"], dataTableFields = fields });
         Assert.Contains("""{"name":"Name","dataType":"character varying(50)"},{"name":"Qty","dataType":"integer"},{"name":"Price","dataType":"numeric"}""",
             await SchemaAsync("table-fields", "issue6_item"));
         var read = await _client.SendJsonAsync(Get, $"/api/app/data-table-definition/{table["id"]}");
         Assert.Equal(new[] { "Id", "Name", "Qty", "Price" }, read["dataTableFields"]!.AsArray().Select(f => (string)f!["code"]));
+        Assert.Equal(price, (Guid)read["dataTableFields"]![3]!["id"]);
         await _client.SendJsonAsync(Get, $"/api/app/dynamic-data-test/{table["id"]}");
         var list = await _client.SendJsonAsync(Get, "/api/app/data-table-definition/data-table-list?title=issue6_item");
         Assert.Equal(("issue6 source", "Sales"), ((string)list["items"]![0]!["dataBaseTitle"], (string)list["items"]![0]!["dataModelTitle"]));

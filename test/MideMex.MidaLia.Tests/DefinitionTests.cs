@@ -116,11 +116,17 @@ public class DefinitionTests
     private static object Parameters(JsonNode created, string keep) => new object[]
     {
         new { id = (string)created!.AsArray().First(p => (string)p!["name"] == keep)!["id"], name = keep, value = "changed" },
-        new { name = "added", value = "new" }
+        new { id = Added, name = "added", value = "new" }
     };
 
-    private static void AssertSynced(JsonNode parameters) => Assert.Equal(new[] { "added:new", "kept:changed" },
-        parameters!.AsArray().Select(p => $"{p!["name"]}:{p["value"]}").Order());
+    /// <summary>A new parameter that arrives with its own id (the designer gives one).</summary>
+    private static readonly Guid Added = Guid.NewGuid();
+
+    private static void AssertSynced(JsonNode parameters)
+    {
+        Assert.Equal(new[] { "added:new", "kept:changed" }, parameters!.AsArray().Select(p => $"{p!["name"]}:{p["value"]}").Order());
+        Assert.Contains(parameters.AsArray(), p => (Guid)p!["id"] == Added);
+    }
 
     [Fact]
     public async Task Control_designer_parameters_are_synced_on_update()

@@ -1,6 +1,6 @@
 // Stand-in for the ABP framework (Volo.Abp.EntityFrameworkCore): the DbContext base that maps every entity of the
 // application and of the stand-in, filters soft-deleted and other tenants' rows, loads child collections with their
-// entity and sets audit fields, tenant and concurrency stamp on save.
+// entity, gives new entities their Guid ids and sets audit fields, tenant and concurrency stamp on save.
 using System.Linq.Expressions;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
@@ -29,6 +29,12 @@ namespace Volo.Abp.EntityFrameworkCore
             CurrentTenant = currentTenant;
             CurrentUser = currentUser;
             DataFilter = dataFilter;
+            // as ABP: a Guid id is never made by the store; an entity tracked as added without one gets a new one at once
+            ChangeTracker.Tracked += (_, e) =>
+            {
+                if (!e.FromQuery && e.Entry.State == EntityState.Added && e.Entry.Entity is IEntity<Guid> { Id: var id } && id == Guid.Empty)
+                    e.Entry.Property(nameof(IEntity<Guid>.Id)).CurrentValue = Guid.CreateVersion7();
+            };
         }
 
         /// <summary>Every non-abstract entity class of the application's assembly and of this stand-in.</summary>
@@ -46,6 +52,7 @@ namespace Volo.Abp.EntityFrameworkCore
             {
                 var clr = entityType.ClrType;
                 var builder = modelBuilder.Entity(clr);
+                if (typeof(IEntity<Guid>).IsAssignableFrom(clr)) builder.Property(nameof(IEntity<Guid>.Id)).ValueGeneratedNever();
                 var filter = BuildFilter(clr);
                 if (filter != null) builder.HasQueryFilter(filter);
             }
