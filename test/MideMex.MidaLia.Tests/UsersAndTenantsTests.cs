@@ -116,6 +116,9 @@ public class UsersAndTenantsTests
         var register = new { legalName = name, phoneNo = phone, email = phone + "@mail.example", password = "Reg1ster*" };
         await _api.CreateClient().SendJsonAsync(HttpMethod.Post, "/api/app/company/register", register);
         await _api.Client.SendJsonAsync(HttpMethod.Put, "/api/app/company", new { legalName = "Host company" });
+        var anonymous = _api.CreateClient();
+        Assert.All(new[] { await anonymous.GetAsync("/api/app/company"), await anonymous.PutAsJsonAsync("/api/app/company", register) },
+            r => Assert.Equal(HttpStatusCode.Unauthorized, r.StatusCode));
 
         var tenant = await _api.LoginAsync(phone, "Reg1ster*");
         Assert.Equal((phone, "admin"), ((string)(await Me(tenant))["userName"], (string)(await Me(tenant))["roleName"]));

@@ -66,12 +66,14 @@ namespace Volo.Abp.AspNetCore.Mvc
                     if (action.Parameters.Any(p => p.ParameterName.Equals("id", StringComparison.OrdinalIgnoreCase))) template += "/{id}";
                     if (rest.Length > 0) template += "/" + ToKebabCase(rest);
 
-                    action.Selectors.Clear();
-                    action.Selectors.Add(new SelectorModel
+                    // the new selector keeps the method's endpoint metadata ([Authorize], [AllowAnonymous])
+                    var selector = new SelectorModel(action.Selectors[0])
                     {
                         AttributeRouteModel = new AttributeRouteModel { Template = template },
                         ActionConstraints = { new HttpMethodActionConstraint(new[] { verb }) }
-                    });
+                    };
+                    action.Selectors.Clear();
+                    action.Selectors.Add(selector);
 
                     var bodyTaken = false;
                     foreach (var parameter in action.Parameters)
