@@ -142,5 +142,6 @@ public class WorkFlowTests
         Assert.Equal(3, await StatusAsync(instance));
         Assert.Empty(await TasksAsync(false));
         await PostAsync("start-up", start);
+        Assert.False((await _client.PostAsJsonAsync(Api + "start-up", start)).IsSuccessStatusCode);
     }
 }

@@ -63,9 +63,9 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
         if (!workflow.IsAllowDuplicates)
         {
             var instance = await _workFlowInstanceRepository.FirstOrDefaultAsync(a =>
-                a.WorkFlowDefinitionId == input.WorkFlowId && a.BusinessDataId == input.BusinessDataId);
-            if (instance != null && instance.WorkFlowInstanceStatus !=
-                WorkFlowInstanceStatus.Abandoned)
+                a.WorkFlowDefinitionId == input.WorkFlowId && a.BusinessDataId == input.BusinessDataId && a.WorkFlowInstanceStatus !=
+                WorkFlowInstanceStatus.Abandoned);
+            if (instance != null)
             {
                 //  已启动
                 throw new Exception($"{workflow.Title}已启动。请勿重复启动！");
