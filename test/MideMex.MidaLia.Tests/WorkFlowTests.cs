@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -143,5 +144,19 @@ public class WorkFlowTests
         Assert.Empty(await TasksAsync(false));
         await PostAsync("start-up", start);
         Assert.False((await _client.PostAsJsonAsync(Api + "start-up", start)).IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public async Task Start_refused_at_the_start_node_leaves_no_instance_behind()
+    {
+        var design = JsonSerializer.SerializeToNode(Design(await AdminIdAsync()));
+        design["workFlowLinks"][0]["workFlowConditions"] = JsonNode.Parse("""[{"decisionOpinion":"agree"}]""");
+        var id = (Guid)(await _client.SendJsonAsync(HttpMethod.Post, "/api/app/work-flow-definition", design))["id"];
+        var start = new { workFlowId = id, businessDataId = Guid.NewGuid() };
+        Assert.Equal(HttpStatusCode.Forbidden, await StatusOfAsync("start-up", start));
+        Assert.Empty(await TasksAsync(null));
+        design["workFlowLinks"][0]["workFlowConditions"] = new JsonArray();
+        await _client.SendJsonAsync(HttpMethod.Put, $"/api/app/work-flow-definition/{id}", design);
+        await PostAsync("start-up", start);
     }
 }

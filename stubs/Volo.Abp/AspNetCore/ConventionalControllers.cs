@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
@@ -102,15 +103,22 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /// <summary>Saves the request's changes when an application service's action ends without error.</summary>
+    /// <summary>
+    /// An application service's action is a unit of work: one transaction for the writing verbs, its changes saved and
+    /// committed when the action ends without error, rolled back otherwise.
+    /// </summary>
     public class AbpUowActionFilter : IAsyncActionFilter
     {
         public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {
+            if (context.ActionDescriptor is not ControllerActionDescriptor d || !typeof(IApplicationService).IsAssignableFrom(d.ControllerTypeInfo)) { await next(); return; }
+            var http = context.HttpContext;
+            await using var transaction = HttpMethods.IsGet(http.Request.Method) ? null
+                : await http.RequestServices.GetRequiredService<DbContext>().Database.BeginTransactionAsync(http.RequestAborted);
             var executed = await next();
-            if (executed.Exception == null || executed.ExceptionHandled)
-                if (context.ActionDescriptor is ControllerActionDescriptor d && typeof(IApplicationService).IsAssignableFrom(d.ControllerTypeInfo))
-                    await context.HttpContext.RequestServices.GetRequiredService<IUnitOfWork>().SaveChangesAsync(context.HttpContext.RequestAborted);
+            if (executed.Exception != null && !executed.ExceptionHandled) return;
+            await http.RequestServices.GetRequiredService<IUnitOfWork>().SaveChangesAsync(http.RequestAborted);
+            if (transaction != null) await transaction.CommitAsync(http.RequestAborted);
         }
     }
 

@@ -11,13 +11,11 @@ public class WorkFlowDefinitionRepository : EfCoreRepository<WorkFlowDefinition,
 
     public override async Task<WorkFlowDefinition> UpdateAsync(WorkFlowDefinition entity, bool autoSave = false, CancellationToken cancellationToken = default)
     {
-        await using var transaction = await DbContext.Database.BeginTransactionAsync(cancellationToken);
         await DbContext.Set<WorkFlowNode>().Where(a => a.WorkFlowDefinitionId == entity.Id).ExecuteDeleteAsync(cancellationToken);
         await DbContext.Set<WorkFlowLink>().Where(a => a.WorkFlowDefinitionId == entity.Id).ExecuteDeleteAsync(cancellationToken);
         await DbContext.Set<WorkFlowStatus>().Where(a => a.WorkFlowDefinitionId == entity.Id).ExecuteDeleteAsync(cancellationToken);
         DbContext.ChangeTracker.TrackGraph(entity, n => n.Entry.State = n.Entry.Entity == entity ? EntityState.Modified : EntityState.Added);
         await DbContext.SaveChangesAsync(cancellationToken);
-        await transaction.CommitAsync(cancellationToken);
         return entity;
     }
 }
