@@ -80,6 +80,8 @@ public class ScheduledTaskTests
         Assert.Equal(new[] { "bad 2", "ok 1" }, history["stepHistories"].AsArray().Select(s => $"{s["stepName"]} {s["status"]}").Order());
         Assert.Contains("no_such_table_issue11", (string)history["message"]);
         Assert.Equal(2, (int)(await StatusAsync(name, client))["status"]);
+        await client.SendJsonAsync(HttpMethod.Put, $"/api/app/schedule-job/{id}", job);
+        Assert.Equal(2, (int)(await StatusAsync(name, client))["status"]);
     }
 
     [Theory]

@@ -19,8 +19,8 @@ namespace MideMex.MidaLia
         {
             await CheckUpdatePolicyAsync();
 
-            var entity = ObjectMapper.Map<TUpdateInput, TEntity>(input);
-            TryToSetTenantId(entity);
+            var entity = await GetEntityByIdAsync(id);
+            await MapToEntityAsync(input, entity);
 
             EntityGuidHelper.SetGuidForId(entity, id);
 

@@ -1,10 +1,12 @@
 // Stand-in for the ABP framework (Volo.Abp.AutoMapper, Volo.Abp.ObjectMapping): the object mapper over AutoMapper.
+using System.Collections;
 using System.Linq.Expressions;
 using System.Reflection;
 using AutoMapper;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Volo.Abp.DependencyInjection;
+using Volo.Abp.Domain.Entities;
 
 namespace Volo.Abp.AutoMapper
 {
@@ -55,7 +57,33 @@ namespace Volo.Abp.AutoMapper
 
         public IMapper Mapper => _mapper.Value;
         public TDestination Map<TSource, TDestination>(TSource source) => Mapper.Map<TSource, TDestination>(source);
-        public TDestination Map<TSource, TDestination>(TSource source, TDestination destination) => Mapper.Map(source, destination);
+
+        /// <summary>Mapping onto a loaded entity keeps its loaded child entities that come back with the same id: each is mapped
+        /// from its item of the source's like-named collection in place of a new instance, so an update changes, adds and removes children.</summary>
+        public TDestination Map<TSource, TDestination>(TSource source, TDestination destination)
+        {
+            MapOnto(source, destination, typeof(TSource), typeof(TDestination));
+            return destination;
+        }
+
+        private void MapOnto(object source, object destination, Type sourceType, Type destinationType)
+        {
+            var children = destination.GetType().GetProperties()
+                .Where(p => p.CanWrite && p.PropertyType.IsGenericType && typeof(IList).IsAssignableFrom(p.PropertyType) && typeof(IEntity).IsAssignableFrom(p.PropertyType.GetGenericArguments()[0]))
+                .ToDictionary(p => p, p => (p.GetValue(destination) as IEnumerable)?.Cast<IEntity>().ToList() ?? new());
+            Mapper.Map(source, destination, sourceType, destinationType);
+            foreach (var (property, loaded) in children)
+            {
+                if (property.GetValue(destination) is not IList list || source.GetType().GetProperty(property.Name)?.GetValue(source) is not IList items || items.Count != list.Count) continue;
+                for (var i = 0; i < list.Count; i++)
+                {
+                    var old = loaded.FirstOrDefault(o => !ReferenceEquals(o, list[i]) && o.GetKeys().SequenceEqual(((IEntity)list[i]).GetKeys()));
+                    if (old == null) continue;
+                    MapOnto(items[i], old, items[i].GetType(), old.GetType());
+                    list[i] = old;
+                }
+            }
+        }
     }
 }
 

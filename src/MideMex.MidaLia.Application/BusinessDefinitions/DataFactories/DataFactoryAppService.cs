@@ -90,9 +90,10 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
 
     public async override Task<DataFactoryDto> UpdateAsync(Guid id, CreateOrUpdateDataFactoryDto input)
     {
-      
+        await CheckUpdatePolicyAsync();
 
-        var entity = await MapToEntityAsync(input);
+        var entity = await GetEntityByIdAsync(id);
+        await MapToEntityAsync(input, entity);
         entity.SetGuidForId(id);
         var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
         var res = new DataFactoryResolver(entity, p.Id);

@@ -67,9 +67,8 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
         ValidateScheduleConfig(input);
         await CheckUpdatePolicyAsync();
 
-        var entity = ObjectMapper.Map<MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto, ScheduleJob>(input);
-        EntityGuidHelper.SetGuidForId(entity, id);
-        TryToSetTenantId(entity);
+        var entity = await GetEntityByIdAsync(id);
+        ObjectMapper.Map(input, entity);
         entity.CronExpression = _scheduleConverter.ConvertToCronExpression(entity);
 
         await Repository.UpdateAsync(entity, autoSave: true);
@@ -101,6 +100,7 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
 
     public async Task ToggleJobStatusAsync(Guid id, bool isEnabled)
     {
+        await CheckUpdatePolicyAsync();
         var job = await Repository.GetAsync(id);
         job.IsEnabled = isEnabled;
         
@@ -120,6 +120,7 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
 
     public async Task RunJobNowAsync(Guid id)
     {
+        await CheckUpdatePolicyAsync();
         var job = await Repository.GetAsync(id);
         await _jobScheduler.TriggerJobNowAsync(job);
         _logger.LogInformation("Manually triggered job: {JobName} (ID: {JobId})", job.Name, job.Id);
