@@ -38,7 +38,7 @@ public class AuthBusinessDataTests(ApiFixture api)
         }
         var ((h, name), (l, qty), page) = (await Table("h", ("Id", 5), ("Name", 0), ("IsDeleted", 4)), await Table("l", ("Id", 5), ("Qty", 1), ("HeadId", 5)), Guid.NewGuid());
         _head = await Add(new ViewControl { PageDefinitionId = page, Code = "head", DataTableDefinitionId = h, DataSourceId = ds });
-        _line = await Add(new ViewControl { PageDefinitionId = page, ParentViewControlId = _head, Code = "line", DataTableDefinitionId = l, DataSourceId = ds, AssociateForeignKeyCode = "HeadId", AssociateForeignKeyTitle = "HeadId" });
+        _line = await Add(new ViewControl { PageDefinitionId = page, ParentViewControlId = _head, Code = "line", RowCount = 2, DataTableDefinitionId = l, DataSourceId = ds, AssociateForeignKeyCode = "HeadId", AssociateForeignKeyTitle = "HeadId" });
         _hidden = await Add(new ViewControl { PageDefinitionId = page, ParentViewControlId = _head, Code = "x", DataTableDefinitionId = h, DataSourceId = ds });
         await Add(new DataControl { ViewControlId = _head, Code = "name", Title = "Name", DataFieldId = name });
         await Add(new DataControl { ViewControlId = _line, Code = "qty", Title = "Qty", DataFieldId = qty });
@@ -93,12 +93,26 @@ public class AuthBusinessDataTests(ApiFixture api)
     public async Task Exported_rows_are_imported_with_their_lines()
     {
         string name = $"{Guid.NewGuid()}", qty = $"{Random.Shared.Next(9, 1 << 30)}";
-        await SaveAsync(name, int.Parse(qty));
+        await SaveAsync(name, int.Parse(qty), int.Parse(qty));
+        await SaveAsync(name, int.Parse(qty), int.Parse(qty));
         var file = await Post("export-data", new { authId = _auth, getListViewDatas = new[] { new { viewId = _head, includeSubData = true, filterConditions = Filter("Name", name) } } });
 
-        var form = new MultipartFormDataContent { { new ByteArrayContent(await File.ReadAllBytesAsync(AppContext.BaseDirectory + file["filePath"])), "file", "a.xlsx" } };
-        Assert.Contains("\"isSuccess\":true", await (await api.Client.PostAsync($"{Url}import-data?authId={_auth}", form)).Content.ReadAsStringAsync());
-        Assert.Equal(2, await CountAsync(_head, "Name", name));
-        Assert.Equal(2, await CountAsync(_line, "Qty", qty));
+        var path = AppContext.BaseDirectory + file["filePath"];
+        async Task ImportAsync() => Assert.Contains("\"isSuccess\":true", await (await api.Client.PostAsync($"{Url}import-data?authId={_auth}",
+            new MultipartFormDataContent { { new ByteArrayContent(await File.ReadAllBytesAsync(path)), "file", "a.xlsx" } })).Content.ReadAsStringAsync());
+        await ImportAsync();
+        Assert.Equal(4, await CountAsync(_head, "Name", name));
+        Assert.Equal(8, await CountAsync(_line, "Qty", qty));
+
+        // rows without keys: a line without its head's key joins no head
+        using (var book = new ClosedXML.Excel.XLWorkbook(path))
+        {
+            foreach (var sheet in book.Worksheets)
+                foreach (var key in sheet.Row(1).CellsUsed().Where(c => c.GetString() is "Id" or "HeadId")) sheet.Range(2, key.Address.ColumnNumber, 9, key.Address.ColumnNumber).Clear();
+            book.Save();
+        }
+        await ImportAsync();
+        Assert.Equal(6, await CountAsync(_head, "Name", name));
+        Assert.Equal(8, await CountAsync(_line, "Qty", qty));
     }
 }

@@ -68,6 +68,7 @@ public class PageDefinitionTests
 
         var list = await _api.Client.SendJsonAsync(HttpMethod.Get, $"{Url}?AppModuleId={read["appModuleId"]}&Title=Order&PageType=1");
         Assert.Equal((string)page["id"], (string)list["items"]!.AsArray().Single()!["id"]);
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, (await _api.Client.GetAsync($"{Url}/{Guid.NewGuid()}")).StatusCode);
     }
 
     [Fact]

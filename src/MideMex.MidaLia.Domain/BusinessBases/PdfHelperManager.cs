@@ -15,15 +15,20 @@ public class PdfHelperManager : DomainService
             ArgumentList = { "-env:UserInstallation=file://" + workDirectory + "/profile", "--headless", "--convert-to", "pdf", "--outdir", workDirectory, inputFilePath },
             RedirectStandardError = true
         };
-        using (var process = Process.Start(start)!)
+        try
         {
-            var error = process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            var pdf = Path.Combine(workDirectory, Path.GetFileNameWithoutExtension(inputFilePath) + ".pdf");
-            if (!File.Exists(pdf)) throw new UserFriendlyException("PDF 生成失败：" + error);
-            File.Move(pdf, outputFilePath, true);
+            using (var process = Process.Start(start)!)
+            {
+                var error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                var pdf = Path.Combine(workDirectory, Path.GetFileNameWithoutExtension(inputFilePath) + ".pdf");
+                if (!File.Exists(pdf)) throw new UserFriendlyException("PDF 生成失败：" + error);
+                File.Move(pdf, outputFilePath, true);
+            }
         }
-
-        Directory.Delete(workDirectory, true);
+        finally
+        {
+            if (Directory.Exists(workDirectory)) Directory.Delete(workDirectory, true);
+        }
     }
 }

@@ -63,7 +63,7 @@ public class ImportAndExportDataManger : DomainService
         {
             var subDataList = await ReadSheetAsync(workbook, subView);
             foreach (var data in dataList)
-                data.SetValue(subView.Code, subDataList.Where(a => Equals(a.GetValue<string>(subView.AssociateForeignKeyCode), data.GetValue<string>("Id"))).ToList());
+                data.SetValue(subView.Code, subDataList.Where(a => data.GetValue<string>("Id") != null && Equals(a.GetValue<string>(subView.AssociateForeignKeyCode), data.GetValue<string>("Id"))).ToList());
         }
 
         return dataList;

@@ -53,7 +53,10 @@ public class DataSourceConnector : ITransientDependency
         await using var connection = await OpenAsync(dataSourceId);
         await using var transaction = await connection.BeginTransactionAsync();
         foreach (var sql in statements)
-            await new NpgsqlCommand(sql, connection, transaction).ExecuteNonQueryAsync();
+        {
+            await using var command = new NpgsqlCommand(sql, connection, transaction);
+            await command.ExecuteNonQueryAsync();
+        }
         await transaction.CommitAsync();
     }
 }

@@ -31,7 +31,7 @@ public class ExecSqlRepository : IExecSqlRepository, ITransientDependency
         var module = await _moduleRepository.GetAsync(procedure.DataModuleId);
         var builder = new PgSqlBuilder();
         var ordered = parameters.OrderBy(a => a.SortNo).ToList();
-        var arguments = ordered.Select(a => $"CAST({builder.Parameter(a.IsOutPut ? null : Convert.ToString(a.Value, System.Globalization.CultureInfo.InvariantCulture), NpgsqlDbType.Text)} AS {PgSqlBuilder.ColumnType(a.DataType, 0)})");
+        var arguments = ordered.Select(a => $"CAST({builder.Parameter(a.Value == null ? null : Convert.ToString(a.Value, System.Globalization.CultureInfo.InvariantCulture), NpgsqlDbType.Text)} AS {PgSqlBuilder.ColumnType(a.DataType, 0)})");
         var rows = await _connector.QueryAsync(module.DataSourceDefinitionId,
             $"CALL {PgSqlBuilder.QuoteKey(name)}({string.Join(", ", arguments)})", builder.Parameters);
 

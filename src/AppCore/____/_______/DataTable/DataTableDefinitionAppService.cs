@@ -66,7 +66,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
 
         public override async Task<OutDataTableDefinitionDto> GetAsync(Guid id)
         {
-            var entity = await Repository.FirstOrDefaultAsync(a => a.Id == id);
+            var entity = await Repository.GetAsync(id);
 
             entity.DataTableFields =
                 entity.DataTableFields.OrderBy(a => a.SortNo).ToList();
@@ -277,13 +277,13 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
                 ListDuplicateChecker.CheckDuplicateForFields(input.DataTableFields, u => u.Code);
 
             if (errors.Any())
-                throw new UnauthorizedAccessException($"Code重复：{errors.First().DuplicateValue}");
+                throw new UserFriendlyException($"Code重复：{errors.First().DuplicateValue}");
 
             var errors2 =
                 ListDuplicateChecker.CheckDuplicateForFields(input.DataTableFields, u => u.Title);
 
             if (errors2.Any())
-                throw new UnauthorizedAccessException($"名称重复：{errors2.First().DuplicateValue}");
+                throw new UserFriendlyException($"名称重复：{errors2.First().DuplicateValue}");
         }
 
         public async Task<bool> CheckTableName(string tableName, Guid id)

@@ -51,7 +51,7 @@ public class ImportAndExportDataAppService:MidaLiaAppService,IImportAndExportDat
             return new ExecuteResponse() { IsSuccess = false, ErrorCode = 2, ErrorMessage = $"文件大小不能超过 {_options.MaxFileSize / 1024 / 1024}MB" };
         }
         var extension = Path.GetExtension(file.FileName).ToLowerInvariant();
-        if (extension!= ".xlsx"&& extension != ".xls")
+        if (extension!= ".xlsx")
         {
             return new ExecuteResponse() { IsSuccess = false, ErrorCode = 3, ErrorMessage = "不支持的文件类型" };
         }

@@ -297,7 +297,7 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
         }
 
         var extension = Path.GetExtension(file.FileName).ToLowerInvariant();
-        if (extension != ".xlsx" && extension != ".xls")
+        if (extension != ".xlsx")
         {
             return new ExecuteResponse { IsSuccess = false, ErrorCode = 3, ErrorMessage = "不支持的文件类型" };
         }
@@ -582,7 +582,7 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
             {
                 ViewId = subView.Id,
                 IncludeSubData = true,
-                MaxResultCount = subView.RowCount,
+                MaxResultCount = int.MaxValue,
                 SkipCount = 0,
                 FilterConditions = new List<FilterCondition>
                 {

@@ -357,7 +357,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
 
     public override async Task<OutPageDefinitionDto> GetAsync(Guid id)
     {
-        var entity = await Repository.FirstOrDefaultAsync(a => a.Id == id);
+        var entity = await Repository.GetAsync(id);
         return await MapToGetOutputDtoAsync(entity);
     }
 
@@ -486,7 +486,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
     {
         var view = ObjectMapper.Map<ViewControlDto, ViewControl>(input);
         //视图布局编码
-        var layoutControl = await _layoutControlRepository.FindAsync(a => a.PageDefinitionId == pageId && a.Code == input.LayoutControlCode);
+        var layoutControl = await _layoutControlRepository.GetAsync(a => a.PageDefinitionId == pageId && a.Code == input.LayoutControlCode);
         view.LayoutControlId = layoutControl.Id;
         view.SetGuidForId(GuidGenerator.Create());
         input.PageDefinitionId = pageId;
