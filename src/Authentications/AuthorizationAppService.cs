@@ -131,7 +131,7 @@ public class AuthorizationAppService(
         }
         //数据处理
         //添加去重处理 
-        toAdd = toAdd.GroupBy(a => (a.AuthorizationScopeId, a.AuthorizationScopeType, a.AuthorizationDefinitionId, a.AuthorizationDefinitionTitle)).Select(a => a.First()).ToList();
+        toAdd = toAdd.GroupBy(a => (a.AuthorizationScopeId, a.AuthorizationScopeType, a.AuthorizationDefinitionId, a.AuthorizationDefinitionTitle, a.BusinessMenuId)).Select(a => a.First()).ToList();
         toDeleteIds = toDeleteIds.Distinct().ToList();
 
         //以防万一

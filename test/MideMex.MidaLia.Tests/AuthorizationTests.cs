@@ -93,6 +93,22 @@ public class AuthorizationTests
     }
 
     [Fact]
+    public async Task Two_menus_of_one_page_are_both_granted_in_one_request()
+    {
+        var (module, definition, _) = await SetupAsync();
+        var url = $"/api/app/authorization/authorization?scopeType=2&scopeId={await AdminRoleIdAsync()}";
+        var sales = (string)ModuleNode(await Send(HttpMethod.Get, url), module)["menuAuthorizations"]![0]!["id"];
+        await Send(HttpMethod.Post, "/api/app/business-menu", new { appModuleId = module, parentMenuId = sales, title = "Orders 2", businessMenuType = 1, associateKey = (string)definition["authorizationScope"] });
+        var node = ModuleNode(await Send(HttpMethod.Get, url), module);
+        SubMenus(node).ForEach(m => m!["authorizationScopes"]![0]!["isAuthorization"] = true);
+        var state = await Send(HttpMethod.Post, "/api/app/authorization/authorization",
+            new { authorizationScopeType = 2, authorizationScopeId = await AdminRoleIdAsync(), appModuleAuthorizations = new[] { node } });
+        Assert.All(SubMenus(ModuleNode(state, module)), m => Assert.True((bool)m!["authorizationScopes"]![0]!["isAuthorization"]));
+    }
+
+    private static List<JsonNode> SubMenus(JsonNode moduleNode) => moduleNode["menuAuthorizations"]![0]!["subMenuAuthorizations"]!.AsArray().ToList();
+
+    [Fact]
     public async Task Revoke_keeps_the_menu_grant_of_the_page_a_button_opens()
     {
         var (module, _, other) = await SetupAsync();

@@ -54,6 +54,8 @@ public class NotificationTests
         var item = list["items"][0];
         Assert.Equal((id, template, "Title " + message, message, true), ((Guid)item["id"], (Guid)item["templateId"], (string)item["subject"], (string)item["details"], (bool)item["isSend"]));
         Assert.Equal(0, (int)(await _api.Client.SendJsonAsync(HttpMethod.Get, $"{Api}?Message={message}&NotificationType=0"))["totalCount"]);
+        var (_, _, other) = await SendAsync("other");
+        Assert.Equal(0, (int)(await (await _api.LoginAsync(other, "Pass1*")).SendJsonAsync(HttpMethod.Get, $"{Api}?Message={message}&NotificationType=1"))["totalCount"]);
     }
 
     [Fact]

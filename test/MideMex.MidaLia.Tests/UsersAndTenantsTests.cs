@@ -75,6 +75,8 @@ public class UsersAndTenantsTests
         var bind = await _api.Client.SendJsonAsync(HttpMethod.Post, "/api/app/device-bind", new { deviceId = device, deviceName = "Tablet", bindUser = userId });
         Assert.Equal(1, (int)(await _api.Client.SendJsonAsync(HttpMethod.Get, $"/api/app/device-bind?DeviceId={device}&DeviceName=Tab"))["totalCount"]);
         Assert.Equal(device, await LoginKey(userId, "Device"));
+        await _api.Client.SendJsonAsync(HttpMethod.Put, $"/api/app/device-bind/{bind["id"]}", new { deviceId = device + "b", deviceName = "Tablet", bindUser = userId });
+        Assert.Equal(device + "b", await LoginKey(userId, "Device"));
         await _api.Client.SendJsonAsync(HttpMethod.Delete, $"/api/app/device-bind/{bind["id"]}");
         Assert.Null(await LoginKey(userId, "Device"));
     }
@@ -102,7 +104,7 @@ public class UsersAndTenantsTests
         var userId = (string)(await Me(_api.Client))["userId"];
         var code = "user" + Guid.NewGuid().ToString("N")[..8];
 
-        await _api.Client.SendJsonAsync(HttpMethod.Post, $"/api/app/user-login/{service}-login-bind", new { userId, authCode = code, thirdPartyLoginType = type });
+        await _api.Client.SendJsonAsync(HttpMethod.Post, $"/api/app/user-login/{service}-login-bind", new { userId = Guid.NewGuid(), authCode = code, thirdPartyLoginType = type });
         Assert.Equal(keyPrefix + code, await LoginKey(userId, provider));
         await _api.Client.SendJsonAsync(HttpMethod.Post, $"/api/app/user-login/{service}-login-un-bind");
         Assert.Null(await LoginKey(userId, provider));

@@ -83,12 +83,13 @@ public class WorkFlowTests
         Assert.All(tracking["workFlowNodes"].AsArray(), n => Assert.True((bool)n["isFinish"]));
         var list = await _client.SendJsonAsync(HttpMethod.Get, $"{Api}instance-list?WorkFlowInstanceStatus=1&MaxResultCount=1000");
         Assert.Contains(list["items"].AsArray(), i => (Guid)i["id"] == instance);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().GetAsync($"{Api}instance-list")).StatusCode);
     }
 
     [Fact]
     public async Task Rejection_goes_back_to_the_start_and_comes_round_again()
     {
-        var (_, tasks) = await StartAsync();
+        var (instance, tasks) = await StartAsync();
         var taskId = (Guid)tasks[0]["id"];
         Assert.Equal(HttpStatusCode.Forbidden, await StatusOfAsync("go-to-node", new { assignTaskId = taskId, goToNodeId = _end }));
         await PostAsync("go-to-node", new { assignTaskId = taskId, goToNodeId = _start, remark = "redo" });
@@ -96,6 +97,9 @@ public class WorkFlowTests
         Assert.Equal("start", (string)back["workFlowNodeTitle"]);
         await PostAsync("finish-assign-task", new { assignTaskId = (Guid)back["id"] });
         Assert.Equal("approve", (string)Assert.Single(await TasksAsync(false))["workFlowNodeTitle"]);
+        var approve = (await _client.SendJsonAsync(HttpMethod.Get, $"{Api}workflow-tracking?instanceId={instance}"))["workFlowNodes"].AsArray().Single(n => (Guid)n["id"] == _approve);
+        Assert.Equal(2, approve["workFlowNodeTasks"].AsArray().Count);
+        Assert.All(approve["workFlowNodeTasks"].AsArray(), t => Assert.Single(t["workFlowAssignTasks"].AsArray()));
     }
 
     [Fact]

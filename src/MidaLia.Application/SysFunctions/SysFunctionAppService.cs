@@ -29,7 +29,7 @@ public class SysFunctionAppService : MidaLiaAppService,ISysFunctionAppService
     }
     public async Task<CurrentUserDto> GetCurrentUser()
     {
-        if(CurrentUser==null)
+        if(CurrentUser.Id==null)
             return new CurrentUserDto();
         var user=await _userRepository.GetAsync(CurrentUser.GetId());
         var userDto = new CurrentUserDto
@@ -60,7 +60,7 @@ public class SysFunctionAppService : MidaLiaAppService,ISysFunctionAppService
     /// <returns></returns>
     public async  Task<IdentityUserDto> GetLoginUser()
     {
-        if(CurrentUser==null)
+        if(CurrentUser.Id==null)
             return new IdentityUserDto();
         var user=await _userRepository.GetAsync(CurrentUser.GetId());
         var userDto =ObjectMapper.Map<IdentityUser, IdentityUserDto>(user);

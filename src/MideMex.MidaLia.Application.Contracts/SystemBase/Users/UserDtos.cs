@@ -26,8 +26,6 @@ public class CreateOrUpdateUserDto
 /// </summary>
 public class LoginBindDto
 {
-    public Guid UserId { get; set; }
-
     /// <summary>第三方授权码</summary>
     public string AuthCode { get; set; }
 

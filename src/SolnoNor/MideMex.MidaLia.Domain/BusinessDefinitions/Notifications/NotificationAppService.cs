@@ -95,7 +95,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.Notifications
         public async Task<PagedResultDto<OutNotificationDto>> GetListAsync(GetListNotificationDto input)
         {
             var query = await _notificationRepository.GetQueryableAsync();
-            if (input.GetAll != true && CurrentUser.IsInRole("ADMIN"))
+            if (input.GetAll != true && !CurrentUser.IsInRole("ADMIN"))
             {
                 var subQuery = (await _notificationRecipientRepository.GetQueryableAsync())
                     .Where(r => r.UserId == CurrentUser.GetId())

@@ -24,7 +24,7 @@ public class UserLoginAppService : MidaLiaAppService, IUserLoginAppService
 
     public async Task DingTalkLoginBind(LoginBindDto input)
     {
-        var user = await _identityUserManager.GetByIdAsync(input.UserId);
+        var user = await _identityUserManager.GetByIdAsync(CurrentUser.Id.GetValueOrDefault());
         if (input.ThirdPartyLoginType == ThirdPartyLoginType.Mobile)
         {
             var unionid = await _dingTalkAuthManager.GetUserInfo(input.AuthCode);
@@ -39,7 +39,7 @@ public class UserLoginAppService : MidaLiaAppService, IUserLoginAppService
 
     public async Task WeComLoginBind(LoginBindDto input)
     {
-        var user = await _identityUserManager.GetByIdAsync(input.UserId);
+        var user = await _identityUserManager.GetByIdAsync(CurrentUser.Id.GetValueOrDefault());
         var unionid = await _weComAuthManager.GetUserInfo(input.AuthCode);
         user.AddLogin(new UserLoginInfo("WeCom", unionid, user.Name));
     }

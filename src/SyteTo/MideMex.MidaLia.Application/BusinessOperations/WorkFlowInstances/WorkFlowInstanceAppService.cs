@@ -14,6 +14,7 @@ using Volo.Abp.Users;
 using Volo.Abp;
 namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances;
 
+[Authorize]
 public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAppService
 {
     private readonly WorkFlowEngineManager _workFlowEngineManager;
@@ -313,7 +314,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
                 node.IsCurrentNode = assignTasks.Any(a => a.WorkFlowNodeId == node.Id && a.IsFinished == false && a.AssignTaskType != AssignTaskType.NoticeTask);
                 foreach (var nodeTracking in node.WorkFlowNodeTasks)
                 {
-                    var workFlowAssignTasks = assignTasks.Where(a => a.WorkFlowNodeId == node.Id).ToList();
+                    var workFlowAssignTasks = assignTasks.Where(a => a.WorkFlowNodeTaskId == nodeTracking.Id).ToList();
                     if (workFlowAssignTasks.Count > 0)
                     {
                         nodeTracking.WorkFlowAssignTasks.AddRange(

@@ -42,6 +42,15 @@ namespace MideMex.MidaLia.SystemBase.Devices
             return await base.CreateAsync(input);
         }
 
+        public override async Task<DeviceBindDto> UpdateAsync(Guid id, CreateOrUpdateDeviceBindDto input)
+        {
+            var dto = await this.Repository.GetAsync(id);
+            (await _identityUserManager.GetByIdAsync(dto.BindUser)).RemoveLogin("Device", dto.DeviceId);
+            var user = await _identityUserManager.GetByIdAsync(input.BindUser);
+            user.AddLogin(new Microsoft.AspNetCore.Identity.UserLoginInfo("Device", input.DeviceId, input.DeviceName));
+            return await base.UpdateAsync(id, input);
+        }
+
         public override async Task DeleteAsync(Guid id)
         {
             var dto = await this.Repository.GetAsync(id);
