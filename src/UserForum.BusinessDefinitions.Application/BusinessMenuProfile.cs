@@ -18,9 +18,6 @@ namespace MideMex.MidaLia.BusinessDefinitions.BusinessMenus
                 .ForMember(a => a.IsMainMenu, b => b.MapFrom(c => !c.ParentMenuId.HasValue))
                 .IgnoreAllPropertiesWithAnInaccessibleSetter()
                 .ReverseMap();
-            CreateMap<BusinessMenu, BusinessMenuDto>()
-                .ForMember(a => a.IsMainMenu, b => b.MapFrom(c => !c.ParentMenuId.HasValue))
-                .ReverseMap();
 
             CreateMap<MenuParameterDto, MenuParameter>()
                 .ReverseMap();

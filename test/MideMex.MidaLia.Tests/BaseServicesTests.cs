@@ -85,6 +85,8 @@ public class BaseServicesTests
         var groups = await _api.Client.SendJsonAsync(HttpMethod.Post, $"/api/app/enclosure/query-associated-key-enclosures?associatedKeys={key}");
         Assert.Equal((string)enclosure["id"], (string)groups![0]!["enclosures"]![0]!["id"]);
         await _api.Client.SendFormAsync($"/api/app/enclosure/{key}/upload-picture", png, "a.txt", HttpStatusCode.Forbidden);
+        await _api.Client.SendFormAsync($"/api/app/enclosure/{key}/upload-picture", "no picture"u8.ToArray(), "b.png", HttpStatusCode.InternalServerError);
+        Assert.Empty(Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + $"Enclosure/{key}", "b.png", SearchOption.AllDirectories));
     }
 }
 

@@ -64,8 +64,9 @@ public class DataSourceTests
     public async Task Table_module_is_listed_by_source_and_prefix()
     {
         var (ds, module) = await SourceAsync();
-        await _client.SendJsonAsync(Post, "/api/app/data-table-module", new { dataSourceDefinitionId = ds, title = "Stock", prefix = "k_" });
-        var list = await _client.SendJsonAsync(Get, $"/api/app/data-table-module?dataSourceDefinitionId={ds}&prefix=s_");
+        await _client.SendJsonAsync(Post, "/api/app/data-table-module", new { appModuleId = AppModule, dataSourceDefinitionId = ds, title = "Stock", prefix = "k_" });
+        await _client.SendJsonAsync(Post, "/api/app/data-table-module", new { dataSourceDefinitionId = ds, title = "Other module's", prefix = "s_" });
+        var list = await _client.SendJsonAsync(Get, $"/api/app/data-table-module?appModuleId={AppModule}&dataSourceDefinitionId={ds}&prefix=s_");
         Assert.Equal(module, (string)list["items"]!.AsArray().Single()!["id"]);
     }
 
@@ -76,7 +77,7 @@ public class DataSourceTests
         var created = await _client.SendJsonAsync(Post, "/api/app/stored-procedure", new
         {
             appModuleId = AppModule, dataModuleId = module, title = "Add", name = "issue6_add",
-            parameters = new[] { new { code = "a", parameterType = 1, sortNo = 1, isOutPut = false }, new { code = "b", parameterType = 1, sortNo = 2, isOutPut = false }, new { code = "total", parameterType = 1, sortNo = 3, isOutPut = true } }
+            parameters = new[] { new { code = "a", parameterType = 1, sortNo = 1, isOutPut = false }, new { code = "b", parameterType = 1, sortNo = 2, isOutPut = true }, new { code = "total", parameterType = 1, sortNo = 3, isOutPut = true } }
         });
         await _client.SendJsonAsync(Post, "/api/app/stored-procedure", new { appModuleId = AppModule, dataModuleId = module, title = "Other", name = "issue6_other" });
         var list = await _client.SendJsonAsync(Get, $"/api/app/stored-procedure?appModuleId={AppModule}&dataModuleId={module}&name=add");
@@ -86,13 +87,13 @@ public class DataSourceTests
         var read = await _client.SendJsonAsync(Get, $"/api/app/stored-procedure/{created["id"]}");
         Assert.Equal(("Sum", 3), ((string)read["title"], read["parameters"]!.AsArray().Count));
 
-        await SqlAsync("CREATE OR REPLACE PROCEDURE issue6_add(a integer, b integer, OUT total integer) LANGUAGE plpgsql AS $$ BEGIN total := a + b; END $$");
+        await SqlAsync("CREATE OR REPLACE PROCEDURE issue6_add(a integer, INOUT b integer, OUT total integer) LANGUAGE plpgsql AS $$ BEGIN total := a + b; END $$");
         var result = await _client.SendJsonAsync(Post, "/api/app/exec-stored-procedure/execution-stored-procedure",
             new { id = (string)created["id"], parameters = new { a = 2, b = "3" } });
         Assert.Equal(5, (int)result["total"]);
         Assert.Contains("issue6_add", await SchemaAsync("system-procedures", "issue6_"));
         var parameters = JsonNode.Parse(await SchemaAsync("procedure-parameters", "issue6_add"))!.AsArray();
-        Assert.Equal(new[] { false, false, true }, parameters.Select(p => (bool)p!["isOutPut"]));
+        Assert.Equal(new[] { false, true, true }, parameters.Select(p => (bool)p!["isOutPut"]));
     }
 
     [Fact]

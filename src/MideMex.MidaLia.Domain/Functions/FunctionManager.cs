@@ -24,7 +24,7 @@ public class FunctionManager : DomainService
     {
         return _actionDescriptorProvider.ActionDescriptors.Items
             .OfType<ControllerActionDescriptor>()
-            .Where(a => typeof(IApplicationService).IsAssignableFrom(a.ControllerTypeInfo) && a.ControllerTypeInfo.Assembly == typeof(FunctionManager).Assembly)
+            .Where(a => typeof(IApplicationService).IsAssignableFrom(a.ControllerTypeInfo) && a.ControllerTypeInfo.Namespace!.StartsWith(nameof(MideMex)))
             .Select(a => new PageFunction
             {
                 FunctionName = a.AttributeRouteInfo?.Template,

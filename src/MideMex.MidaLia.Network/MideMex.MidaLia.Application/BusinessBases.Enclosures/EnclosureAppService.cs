@@ -37,12 +37,12 @@ public class EnclosureAppService : CrudAppService<Enclosure, OutEnclosureDto, En
     public async Task<EnclosureDto> UploadPicture(IFormFile file,Guid? id)
     {
         ValidateFile(file);
+        var enclosureId = Guid.NewGuid();
         try
         {
             if (id is null)id=Guid.NewGuid();
 
             Enclosure enclosure = new Enclosure();
-            var enclosureId = Guid.NewGuid();
             enclosure.AssociatedKey = id.GetValueOrDefault();
             enclosure.EnclosureName = file.FileName;
             enclosure.EnclosureType = file.ContentType;
@@ -69,7 +69,8 @@ public class EnclosureAppService : CrudAppService<Enclosure, OutEnclosureDto, En
         }
         catch (Exception)
         {
-            return  new EnclosureDto();
+            if (Directory.Exists($"{enclosureUrl}/Enclosure/{id}/{enclosureId}")) Directory.Delete($"{enclosureUrl}/Enclosure/{id}/{enclosureId}", true);
+            throw;
         }
     }
 

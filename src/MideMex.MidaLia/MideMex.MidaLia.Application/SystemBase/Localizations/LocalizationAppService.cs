@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Volo.Abp;
@@ -80,7 +81,7 @@ namespace MideMex.MidaLia.SystemBase.Localizations
         public async Task<LanguageTextDto> UpdateTextAsync(Guid id, CreateUpdateLanguageTextDto input)
         {
             var entity = await _localizationTextRepository.GetAsync(id);
-             if (entity.Key != input.Key)
+             if (entity.Key != input.Key || entity.LanguagePackId != input.LanguagePackId)
             {
                 if (await _localizationTextRepository.AnyAsync(x => x.LanguagePackId == input.LanguagePackId && x.Key == input.Key && x.Id != id))
                 {
@@ -124,7 +125,7 @@ namespace MideMex.MidaLia.SystemBase.Localizations
             var query = await _languagePackRepository.GetQueryableAsync();
 
             var totalCount = await AsyncExecuter.CountAsync(query);
-            query = query.PageBy(input);
+            query = query.OrderBy(input.Sorting.IsNullOrWhiteSpace() ? nameof(LanguagePack.Culture) : input.Sorting).PageBy(input);
             var list = await AsyncExecuter.ToListAsync(query);
 
             return new PagedResultDto<LanguagePackDto>(

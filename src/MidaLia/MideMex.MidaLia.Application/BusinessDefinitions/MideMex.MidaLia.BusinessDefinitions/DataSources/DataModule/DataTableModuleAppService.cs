@@ -32,6 +32,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataModule
             var query = (await Repository.GetQueryableAsync())
                 .OrderBy(a => a.SortNo)
                 .Where(a => a.DataSourceDefinitionId.Equals(input.DataSourceDefinitionId))
+                .Where(a => a.AppModuleId == input.AppModuleId)
                 .WhereIf(!string.IsNullOrEmpty(input.Title), a => a.Title.Contains(input.Title))
                 .WhereIf(!string.IsNullOrEmpty(input.Prefix), a => a.Prefix.Contains(input.Prefix));
             var totalCount = query.Count();
