@@ -81,38 +81,9 @@ namespace Volo.Abp.Domain.Repositories
 
         public virtual async Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            if (DbContext.Entry(entity).State == EntityState.Detached)
-            {
-                // the instance of the same row loaded earlier in this request (or now) takes the new values, child collections included
-                var keys = entity.GetKeys();
-                var tracked = DbContext.ChangeTracker.Entries<TEntity>().FirstOrDefault(e => e.Entity.GetKeys().SequenceEqual(keys))?.Entity
-                              ?? await DbContext.FindAsync<TEntity>(keys, cancellationToken);
-                if (tracked == null) DbSet.Update(entity);
-                else CopyValues(DbContext.Entry(tracked), entity);
-            }
+            if (DbContext.Entry(entity).State == EntityState.Detached) DbSet.Update(entity);
             if (autoSave) await DbContext.SaveChangesAsync(cancellationToken);
             return entity;
-        }
-
-        private static readonly string[] KeptOnUpdate = { "CreationTime", "CreatorId", "TenantId" };
-
-        private void CopyValues(Microsoft.EntityFrameworkCore.ChangeTracking.EntityEntry target, object source)
-        {
-            foreach (var property in target.Properties.Where(p => p.Metadata.PropertyInfo != null && !p.Metadata.IsKey() && !p.Metadata.IsForeignKey() && !KeptOnUpdate.Contains(p.Metadata.Name)))
-                property.CurrentValue = property.Metadata.PropertyInfo.GetValue(source);
-            foreach (var collection in target.Collections.Where(c => c.IsLoaded && c.CurrentValue is System.Collections.IList))
-            {
-                if (collection.Metadata.PropertyInfo?.GetValue(source) is not System.Collections.IEnumerable sourceItems) continue;
-                var items = (System.Collections.IList)collection.CurrentValue;
-                var newItems = sourceItems.Cast<IEntity>().ToList();
-                foreach (var old in items.Cast<IEntity>().ToList())
-                {
-                    var match = newItems.FirstOrDefault(n => n.GetKeys().SequenceEqual(old.GetKeys()));
-                    if (match != null) { CopyValues(DbContext.Entry(old), match); newItems.Remove(match); }
-                    else { items.Remove(old); DbContext.Remove(old); }
-                }
-                foreach (var item in newItems) { items.Add(item); DbContext.Add(item); }
-            }
         }
 
         public virtual async Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)
