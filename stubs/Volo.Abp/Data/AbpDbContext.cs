@@ -103,6 +103,9 @@ namespace Volo.Abp.EntityFrameworkCore
                         if (entry.Entity is ICreationAuditedObject ca && ca.CreatorId == null) ca.CreatorId = userId;
                         if (entry.Entity is IMultiTenant mt && mt.TenantId == null && CurrentTenantId != null) entry.Property(nameof(IMultiTenant.TenantId)).CurrentValue = CurrentTenantId;
                         break;
+                    case EntityState.Modified when entry.Properties.Any(p => p.Metadata.IsShadowProperty() && p.Metadata.IsForeignKey() && p.CurrentValue == null && p.OriginalValue != null):
+                        entry.State = EntityState.Deleted; // a child taken out of its parent's collection goes, as one with a required key does
+                        break;
                     case EntityState.Modified:
                         SetModified(entry, now, userId);
                         break;

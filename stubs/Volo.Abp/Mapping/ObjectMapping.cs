@@ -69,7 +69,7 @@ namespace Volo.Abp.AutoMapper
         private void MapOnto(object source, object destination, Type sourceType, Type destinationType)
         {
             var children = destination.GetType().GetProperties()
-                .Where(p => p.CanWrite && p.PropertyType.IsGenericType && typeof(IList).IsAssignableFrom(p.PropertyType) && typeof(IEntity).IsAssignableFrom(p.PropertyType.GetGenericArguments()[0]))
+                .Where(p => p.CanWrite && p.PropertyType.IsGenericType && typeof(IEnumerable).IsAssignableFrom(p.PropertyType) && typeof(IEntity).IsAssignableFrom(p.PropertyType.GetGenericArguments()[0]))
                 .ToDictionary(p => p, p => (p.GetValue(destination) as IEnumerable)?.Cast<IEntity>().ToList() ?? new());
             Mapper.Map(source, destination, sourceType, destinationType);
             foreach (var (property, loaded) in children)
