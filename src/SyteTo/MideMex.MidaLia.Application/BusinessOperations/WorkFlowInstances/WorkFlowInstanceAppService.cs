@@ -214,7 +214,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
         var workFlowAssignTaskDtos = new List<WorkFlowAssignTaskDto>();
         if (totalCount > 0)
         {
-            assignTaskResult = assignTaskResult.OrderByDescending(a => a.WorkFlowAssignTask.TaskStartTime)
+            assignTaskResult = (input.Sorting.IsNullOrEmpty() ? assignTaskResult.OrderByDescending(a => a.WorkFlowAssignTask.TaskStartTime) : assignTaskResult)
                 .PageBy(input.SkipCount, input.MaxResultCount);
 
 
