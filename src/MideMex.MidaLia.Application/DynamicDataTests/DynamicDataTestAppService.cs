@@ -12,16 +12,16 @@ namespace MideMex.MidaLia.DynamicDataTests
     public class DynamicDataTestAppService : MidaLiaAppService, IDynamicDataTestAppService
     {
         private readonly IDynamicRepository _repository;
-        private readonly IRepository<DataTableDefinition, Guid> _tableDefinition;
-        public DynamicDataTestAppService(IDynamicRepository repository, IRepository<DataTableDefinition, Guid> tableDefinition) 
+        private readonly IRepository<DataTableDefinition, Guid> _tableDefinitionRepository;
+        public DynamicDataTestAppService(IDynamicRepository repository, IRepository<DataTableDefinition, Guid> tableDefinitionRepository) 
         {
             _repository = repository;
-            _tableDefinition = tableDefinition;
+            _tableDefinitionRepository = tableDefinitionRepository;
         }
         public async Task GetAsync(Guid id)
         {
-            var table = await _tableDefinition.GetAsync(id);
-            var data = await _repository.GetDynamicDataAsync(id, table.DataTableFields.Select(x => x.Code).ToList(), new List<FilterCondition>(), new List<SortingItem>(), 0, 10);
+            var table = await _tableDefinitionRepository.GetAsync(id);
+            await _repository.GetDynamicDataAsync(id, table.DataTableFields.Select(x => x.Code).ToList(), new List<FilterCondition>(), new List<SortingItem>(), 0, 10);
         }
     }
 }

@@ -158,9 +158,7 @@ namespace MideMex.MidaLia.BusinessBases.Company
                     .WithProperty("AdminPassword", input.Password));
 
 
-                IdentityUser newUser = new IdentityUser(GuidGenerator.Create(), input.PhoneNo, input.PhoneNo + "@company.example", CurrentTenant.Id)
-                {
-                };
+                var newUser = new IdentityUser(GuidGenerator.Create(), input.PhoneNo, input.PhoneNo + "@company.example", CurrentTenant.Id);
 
                 (await _identityUserManager.CreateAsync(newUser, input.Password)).CheckErrors();
 

@@ -75,10 +75,10 @@ public class SysDictionariesAppService : MidaLiaAppService, ISysDictionaryAppSer
         var query = _manager.GetList().AsQueryable().WhereIf(!string.IsNullOrEmpty(input.NameSpace),
                 a => a.NameSpace.Equals(input.NameSpace));
 
-        var param = query
+        var pagedDictionaries = query
             .PageBy(input.SkipCount, input.MaxResultCount).ToList();
 
-        var result = ObjectMapper.Map<List<SysDictionary>, List<SysDictionaryDto>>(param);
+        var result = ObjectMapper.Map<List<SysDictionary>, List<SysDictionaryDto>>(pagedDictionaries);
 
         return new PagedResultDto<SysDictionaryDto>
         {

@@ -39,7 +39,7 @@ public class SysFunctionAppService : MidaLiaAppService,ISysFunctionAppService
         };
         if (user.OrganizationUnits.FirstOrDefault() != null)
         {
-            var orgUnit =await _organizationUnitRepository.GetAsync((Guid)user.OrganizationUnits.FirstOrDefault().OrganizationUnitId);
+            var orgUnit =await _organizationUnitRepository.GetAsync(user.OrganizationUnits.FirstOrDefault().OrganizationUnitId);
             userDto.OrganizationUnitId = orgUnit.Id;
             userDto.OrganizationUnitName = orgUnit.DisplayName;
         }
@@ -63,7 +63,6 @@ public class SysFunctionAppService : MidaLiaAppService,ISysFunctionAppService
         if(CurrentUser.Id==null)
             return new IdentityUserDto();
         var user=await _userRepository.GetAsync(CurrentUser.GetId());
-        var userDto =ObjectMapper.Map<IdentityUser, IdentityUserDto>(user);
-        return userDto;
+        return ObjectMapper.Map<IdentityUser, IdentityUserDto>(user);
     }
 }

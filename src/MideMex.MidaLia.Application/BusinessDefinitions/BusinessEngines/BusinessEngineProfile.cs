@@ -11,7 +11,6 @@ namespace MideMex.MidaLia.BusinessDefinitions.BusinessEngines
             CreateMap<CreateOrUpdateBusinessEngineDto, BusinessEngine>();
             CreateMap<BusinessEngine, OutBusinessEngineDto>().ReverseMap();
             CreateMap<BusinessEngine, BusinessEngineDto>().ReverseMap();
-            ;
         }
     }
 }

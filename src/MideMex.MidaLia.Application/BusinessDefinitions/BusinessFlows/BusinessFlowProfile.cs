@@ -10,7 +10,6 @@ namespace MideMex.MidaLia.BusinessDefinitions.BusinessFlows
 
             CreateMap<CreateOrUpdateBusinessFlowDto, BusinessFlow>();
             CreateMap<BusinessFlow, BusinessFlowDto>().ReverseMap();
-            ;
         }
     }
 }

@@ -102,17 +102,16 @@ namespace MideMex.MidaLia.BusinessDefinitions.BusinessMenus
         public async override Task<PagedResultDto<BusinessMenuDto>> GetListAsync(GetListBusinessMenuDto input)
         {
             var menus = (await CreateFilteredQueryAsync(input)).ToList();
-            var dto = ObjectMapper.Map<List<BusinessMenu>, List<BusinessMenuDto>>(menus);
-            foreach (var item in dto)
+            var dtos = ObjectMapper.Map<List<BusinessMenu>, List<BusinessMenuDto>>(menus);
+            foreach (var item in dtos)
             {
                 await GetSubBusinessMenuDto(item);
             }
-            var pagedResultDto = new PagedResultDto<BusinessMenuDto>
+            return new PagedResultDto<BusinessMenuDto>
             {
-                TotalCount = dto.Count,
-                Items = dto
+                TotalCount = dtos.Count,
+                Items = dtos
             };
-            return pagedResultDto;
         }
 
         private async Task GetSubBusinessMenuDto(BusinessMenuDto dto)

@@ -30,8 +30,8 @@ public class DataDashboardAppService :AutoCrudAppService<DataDashboard,OutDataDa
 
     public async Task<List<DynamicData>> QueryPreviewData(GetPreviewDataDto input)
     {
-        var tableDefinitionDto = await _dataTableDefinitionRepository.GetAsync(input.TableId);
+        var tableDefinition = await _dataTableDefinitionRepository.GetAsync(input.TableId);
 
-        return _dashboardDataRepository.GetList(tableDefinitionDto.Code, input.Fields, input.Sorting, input.SkipCount, input.MaxResultCount);
+        return _dashboardDataRepository.GetList(tableDefinition.Code, input.Fields, input.Sorting, input.SkipCount, input.MaxResultCount);
     }
 }

@@ -22,9 +22,9 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
 
     protected override async Task<IQueryable<DataFactory>> CreateFilteredQueryAsync(GetListDataFactoryDto input)
     {
-        var a = await base.CreateFilteredQueryAsync(input);
-        a = a.Where(a => a.AppModuleId == input.AppModuleId);
-        return a
+        var query = await base.CreateFilteredQueryAsync(input);
+        query = query.Where(a => a.AppModuleId == input.AppModuleId);
+        return query
             .WhereIf(!input.Title.IsNullOrEmpty(), a => a.Title.Contains(input.Title) || a.Description.Contains(input.Title));
  
     }
@@ -35,11 +35,8 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
 
         var entity = await MapToEntityAsync(input);
 
-        var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
-        var res =  new DataFactoryResolver(entity,p.Id).Resolver();
-      
-
-        entity.DataFactoryQuery = res;
+        var viewNode = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
+        entity.DataFactoryQuery = new DataFactoryResolver(entity, viewNode.Id).Resolver();
         TryToSetTenantId(entity);
         await Repository.InsertAsync(entity, autoSave: true);
 
@@ -58,10 +55,10 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
 
         var entity = await MapToEntityAsync(input.DataFactory);
 
-        var res = new DataFactoryResolver(entity, input.PreviewNodeId).Resolver();
-        res.SkipCount = input.SkipCount;
-        res.MaxResultCount = input.MaxResultCount;
-        var queryList = await _dynamicDataRepository.GetAllAsync(res, entity.DataSourceId);
+        var dynamicQuery = new DataFactoryResolver(entity, input.PreviewNodeId).Resolver();
+        dynamicQuery.SkipCount = input.SkipCount;
+        dynamicQuery.MaxResultCount = input.MaxResultCount;
+        var queryList = await _dynamicDataRepository.GetAllAsync(dynamicQuery, entity.DataSourceId);
 
         PagedResultDto<BusinessDatas.DynamicData> dto = new();
         dto.Items = queryList.DataItems;
@@ -78,11 +75,8 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
     {
         var entity = await Repository.GetAsync(input,true);
 
-        var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
-        var res = new DataFactoryResolver(entity, p.Id).Resolver();
-
-
-        entity.DataFactoryQuery = res;
+        var viewNode = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
+        entity.DataFactoryQuery = new DataFactoryResolver(entity, viewNode.Id).Resolver();
 
 
         await _dataFactoryManager.CreateOrUpdateView(entity);
@@ -95,9 +89,8 @@ public class DataFactoryAppService:AutoCrudAppService<DataFactory,DataFactoryDto
         var entity = await GetEntityByIdAsync(id);
         await MapToEntityAsync(input, entity);
         entity.SetGuidForId(id);
-        var p = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
-        var res = new DataFactoryResolver(entity, p.Id);
-        entity.DataFactoryQuery = res.Resolver();
+        var viewNode = entity.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.ViewNode);
+        entity.DataFactoryQuery = new DataFactoryResolver(entity, viewNode.Id).Resolver();
         await Repository.UpdateAsync(entity, autoSave: true);
 
         return await MapToGetOutputDtoAsync(entity);

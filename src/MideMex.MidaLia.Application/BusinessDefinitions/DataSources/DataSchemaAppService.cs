@@ -11,47 +11,47 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources
     /// </summary>
     public class DataSchemaAppService : MidaLiaAppService, IDataSchemaAppService
     {
-        private ISchemaOperationFactory _tableFactory;
-        public DataSchemaAppService(ISchemaOperationFactory tableFactory)
+        private ISchemaOperationFactory _schemaOperationFactory;
+        public DataSchemaAppService(ISchemaOperationFactory schemaOperationFactory)
         {
-            _tableFactory = tableFactory;
+            _schemaOperationFactory = schemaOperationFactory;
         }
 
         public async Task<List<string>> GetSystemView(string name, Guid dataSourceId)
         {            
-            return  await _tableFactory.GetAllViews(name, dataSourceId);
+            return  await _schemaOperationFactory.GetAllViews(name, dataSourceId);
         }
       
 
         public async Task<List<FieldOperation>> GetViewFields( string name, Guid dataSourceId)
         {
-            return await _tableFactory.GetViewFields(name,dataSourceId);
+            return await _schemaOperationFactory.GetViewFields(name,dataSourceId);
         }
 
        
         public async Task<List<string>> GetSystemTable(string name, Guid dataSourceId)
         {
-            return  await _tableFactory.GetAllTables(name, dataSourceId);
+            return  await _schemaOperationFactory.GetAllTables(name, dataSourceId);
         }
 
       
 
         public async Task<List<FieldOperation>> GetTableFields(string name, Guid dataSourceId)
         {
-           return await _tableFactory.GetTableFields(name, dataSourceId);
+           return await _schemaOperationFactory.GetTableFields(name, dataSourceId);
 
         }
 
        
         public async Task<List<string>> GetSystemProcedures(string name, Guid dataSourceId)
         {
-            return await _tableFactory.GetAllProcedures(name, dataSourceId);
+            return await _schemaOperationFactory.GetAllProcedures(name, dataSourceId);
         }
 
        
         public async Task<List<DefinitionParameter>> GetProcedureParameters(string name, Guid dataSourceId)
         {
-           return await _tableFactory.GetProcedureParameters(name, dataSourceId);
+           return await _schemaOperationFactory.GetProcedureParameters(name, dataSourceId);
 
         }
 

@@ -78,14 +78,14 @@ namespace MideMex.MidaLia.BusinessDefinitions.Notifications
         public async Task<  List<NotificationRecipientDto>> GetNotificationRecipientsAsync(Guid notificationId) 
         {
             var recipients = await _notificationRecipientRepository.GetListAsync(a => a.NotificationId == notificationId);
-            var userQuery = await _identityUserRepository.GetListByIdsAsync(recipients.Select(a => a.UserId).Distinct().ToList());
+            var users = await _identityUserRepository.GetListByIdsAsync(recipients.Select(a => a.UserId).Distinct().ToList());
 
             return recipients.Select(a => new NotificationRecipientDto
             {
                 Id = a.Id,
                 NotificationId = a.NotificationId,
                 UserId = a.UserId,
-                UserName = userQuery.FirstOrDefault(b => b.Id == a.UserId)?.UserName,
+                UserName = users.FirstOrDefault(b => b.Id == a.UserId)?.UserName,
                 IsRead = a.IsRead,
                 ReadTime = a.ReadTime
             }).ToList();

@@ -5,7 +5,9 @@ using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.History;
 using MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs;
+using MideMex.MidaLia.SystemDictionaries.ScheduledTasks;
 using Volo.Abp.Application.Dtos;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Validation;
 using Volo.Abp.ObjectMapping;
@@ -13,7 +15,7 @@ using Microsoft.Extensions.Logging;
 
 namespace MideMex.MidaLia.BusinessDefinitions.ScheduledTasks;
 
-public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<ScheduleJob, MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.JobDto, MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.JobDto, MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.JobQueryDto, MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto, MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto>
+public class ScheduleJobAppService : AutoCrudAppService<ScheduleJob, JobDto, JobDto, JobQueryDto, CreateUpdateJobDto, CreateUpdateJobDto>
     , IScheduleJobAppService
 {
     private readonly IRepository<JobHistory, Guid> _historyRepository;
@@ -40,7 +42,7 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
         _historyRepository = historyRepository;
     }
 
-    public override async Task<MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.JobDto> CreateAsync(MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto input)
+    public override async Task<JobDto> CreateAsync(CreateUpdateJobDto input)
     {
         await _objectValidator.ValidateAsync(input);
         ValidateScheduleConfig(input);
@@ -61,7 +63,7 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
         return await MapToGetOutputDtoAsync(entity);
     }
 
-    public override async Task<MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.JobDto> UpdateAsync(Guid id, MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto input)
+    public override async Task<JobDto> UpdateAsync(Guid id, CreateUpdateJobDto input)
     {
         await _objectValidator.ValidateAsync(input);
         ValidateScheduleConfig(input);
@@ -86,7 +88,7 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
         _logger.LogInformation("Deleted job: {JobName} (ID: {JobId})", job.Name, job.Id);
     }
 
-    protected override async Task<IQueryable<ScheduleJob>> CreateFilteredQueryAsync(MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.JobQueryDto input)
+    protected override async Task<IQueryable<ScheduleJob>> CreateFilteredQueryAsync(JobQueryDto input)
     {
         var query = await base.CreateFilteredQueryAsync(input);
         
@@ -193,43 +195,34 @@ public class ScheduleJobAppService : MideMex.MidaLia.AutoCrudAppService<Schedule
         return new PagedResultDto<JobStatusDto>(totalCount, dtos);
     }
 
-    private void ValidateScheduleConfig(MideMex.MidaLia.BusinessDefinitions.ScheduledTasks.Jobs.CreateUpdateJobDto input)
+    private void ValidateScheduleConfig(CreateUpdateJobDto input)
     {
         switch (input.Frequency)
         {
-            case MideMex.MidaLia.SystemDictionaries.ScheduledTasks.ScheduleFrequency.Daily:
+            case ScheduleFrequency.Daily:
                 if (!input.DayInterval.HasValue)
                 {
-                    throw new Volo.Abp.UserFriendlyException(
-                        "Day interval is required for daily frequency",
-                        null, null, null,
-                        LogLevel.Warning);
+                    throw new UserFriendlyException("Day interval is required for daily frequency");
                 }
                 break;
 
-            case MideMex.MidaLia.SystemDictionaries.ScheduledTasks.ScheduleFrequency.Weekly:
+            case ScheduleFrequency.Weekly:
                 if (input.WeekDays == null || !input.WeekDays.Any())
                 {
-                    throw new Volo.Abp.UserFriendlyException(
-                        "At least one week day must be selected for weekly frequency",
-                        null, null, null,
-                        LogLevel.Warning);
+                    throw new UserFriendlyException("At least one week day must be selected for weekly frequency");
                 }
                 break;
 
-            case MideMex.MidaLia.SystemDictionaries.ScheduledTasks.ScheduleFrequency.Custom:
+            case ScheduleFrequency.Custom:
                 if (string.IsNullOrWhiteSpace(input.CustomCron))
                 {
-                    throw new Volo.Abp.UserFriendlyException(
-                        "Custom cron expression is required for custom frequency",
-                        null, null, null,
-                        LogLevel.Warning);
+                    throw new UserFriendlyException("Custom cron expression is required for custom frequency");
                 }
                 break;
         }
     }
 
-    private IQueryable<T> ApplySorting<T>(IQueryable<T> query, PagedAndSortedResultRequestDto input) where T : Volo.Abp.Domain.Entities.Entity<Guid>
+    private IQueryable<T> ApplySorting<T>(IQueryable<T> query, PagedAndSortedResultRequestDto input) where T : Entity<Guid>
     {
         //Try to sort query if available
         if (!string.IsNullOrEmpty(input.Sorting))

@@ -14,7 +14,7 @@ public class ScheduleJobProfile:Profile
         CreateMap<JobHistory, HistoryDto>().ReverseMap();
         CreateMap<StepHistory, StepHistoryDto>().ReverseMap();
 
-        // ✅ 添加创建/更新映射配置
+        // 创建/更新映射配置
         CreateMap<CreateUpdateJobDto, ScheduleJob>();
         CreateMap<CreateUpdateStepDto, JobStep>();
     }

@@ -232,9 +232,9 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
 
             if (!viewControl.ParentViewControlId.HasValue && !viewControl.IsParticipantView)
             {
-                var viewDates = await GetExportViewData(viewData, authorization);
+                var viewDataList = await GetExportViewData(viewData, authorization);
 
-                var excelFile = await _manger.ExportDataAsync(authorization, viewDates);
+                var excelFile = await _manger.ExportDataAsync(authorization, viewDataList);
 
                 try
                 {
@@ -309,7 +309,7 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
 
             using var excelFile = new XLWorkbook(fileStream);
 
-            var dates = await _manger.ImportDataAsync(authorization, excelFile);
+            var dataList = await _manger.ImportDataAsync(authorization, excelFile);
 
             var viewControl = await _viewControlRepository.FirstOrDefaultAsync(a =>
                 a.PageDefinitionId == authorization.PageId &&
@@ -321,7 +321,7 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
             {
                 ViewId = viewControl.Id,
                 TotalCount = 0,
-                BusinessDataList = dates,
+                BusinessDataList = dataList,
                 SubViewDataList = new List<ViewDataDto>()
             };
 
@@ -386,16 +386,16 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
     {
         var view = await _viewControlRepository.GetAsync(viewData.ViewId);
 
-        var subView = await _viewControlRepository.GetListAsync(a => a.ParentViewControlId == view.Id &&
+        var subViews = await _viewControlRepository.GetListAsync(a => a.ParentViewControlId == view.Id &&
                                                                      a.IsDataSharedView == false);
 
-        foreach (var item in subView)
+        foreach (var item in subViews)
         {
-            var subDates = new List<DynamicData>();
+            var subDataList = new List<DynamicData>();
 
-            var vData = viewData.BusinessDataList.Where(a => a.GetDataStatus() != DataStatus.Unchanged);
+            var changedDataList = viewData.BusinessDataList.Where(a => a.GetDataStatus() != DataStatus.Unchanged);
 
-            foreach (var data in vData)
+            foreach (var data in changedDataList)
             {
                 var id = data.GetId();
 
@@ -411,14 +411,14 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
                 {
                     sub.SetValue(item.AssociateForeignKeyCode, id);
 
-                    subDates.Add(sub);
+                    subDataList.Add(sub);
                 }
             }
 
             var subViewData = new ViewDataDto
             {
                 ViewId = item.Id,
-                BusinessDataList = subDates,
+                BusinessDataList = subDataList,
                 SubViewDataList = new List<ViewDataDto>(),
             };
 
@@ -449,18 +449,18 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
                         switch (dynamicData.GetDataStatus())
                         {
                             case DataStatus.New:
-                                var @in = await _authBusinessDataManager.BuildDataInsert(dynamicData, viewControl,
+                                var insert = await _authBusinessDataManager.BuildDataInsert(dynamicData, viewControl,
                                     dataTable, dataControls, authorization);
 
-                                await _dynamicDataRepository.InsertData(@in, viewControl.DataSourceId);
+                                await _dynamicDataRepository.InsertData(insert, viewControl.DataSourceId);
 
                                 break;
                             case DataStatus.Updated:
 
-                                var um = await _authBusinessDataManager.BuildDataUpdate(dynamicData, viewControl,
+                                var update = await _authBusinessDataManager.BuildDataUpdate(dynamicData, viewControl,
                                     dataTable, dataControls, authorization);
 
-                                await _dynamicDataRepository.UpdateData(um, viewControl.DataSourceId);
+                                await _dynamicDataRepository.UpdateData(update, viewControl.DataSourceId);
 
                                 break;
                             case DataStatus.Delete:
@@ -474,7 +474,7 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
                                         {
                                             foreach (var subDynamicData in subViewData.BusinessDataList.Where(a =>
                                                          Guid.Equals(a.GetValue<Guid>(subView.AssociateForeignKeyCode),
-                                                             (Guid?)dynamicData.GetId())))
+                                                             dynamicData.GetId())))
                                             {
                                                 subDynamicData.SetDataStatus(DataStatus.Delete);
                                             }
@@ -610,10 +610,10 @@ public class AuthBusinessDataAppService : MidaLiaAppService, IAuthBusinessDataAp
             //赋值给父级视图
             foreach (var dynamicData in parentViewData)
             {
-                var dates = subViewData.Where(a =>
-                    DynamicData.Equals(a.GetValue<Guid>(subView.AssociateForeignKeyCode), dynamicData.GetId())).ToList();
+                var dataList = subViewData.Where(a =>
+                    Guid.Equals(a.GetValue<Guid>(subView.AssociateForeignKeyCode), dynamicData.GetId())).ToList();
 
-                dynamicData.SetValue(subView.Code, dates);
+                dynamicData.SetValue(subView.Code, dataList);
             }
         }
     }

@@ -97,7 +97,7 @@ public class AuthMenusAppService : MidaLiaAppService, IAuthMenusAppService
 
         var authorizationDefinitions = await _authorizationDefinitionRepository.GetQueryableAsync();
         
-        var modules = authorizations
+        var moduleIds = authorizations
             .Join(
                 authorizationDefinitions,
                 a => a.AuthorizationDefinitionId,
@@ -107,7 +107,7 @@ public class AuthMenusAppService : MidaLiaAppService, IAuthMenusAppService
             .ToList();
 
         // 批量查询模块
-        var applicationModules = await _applicationModuleRepository.GetListAsync(a => modules.Contains(a.Id));
+        var applicationModules = await _applicationModuleRepository.GetListAsync(a => moduleIds.Contains(a.Id));
         
         return ObjectMapper.Map<List<ApplicationModule>, List<ApplicationModuleDto>>(applicationModules)
             .OrderBy(a => a.SortNo)

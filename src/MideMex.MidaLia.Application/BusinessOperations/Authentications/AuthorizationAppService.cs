@@ -196,7 +196,7 @@ public class AuthorizationAppService(
             else
             {
                 var def = await authorizationDefinitionRepository.GetAsync(scope.AuthorizationDefinitionId);
-                // Relegate authorization
+                // Revoke authorization
                 if (existingAuth != null)
                 {
                     toDeleteIds.Add(existingAuth.Id);

@@ -31,14 +31,14 @@ public class BusinessDataAppService: MidaLiaAppService,IBusinessDataAppService
 
     public async Task SaveView(ViewDataDto input)
     {
-        var viewView = await _viewControlRepository.GetAsync(input.ViewId);
-        if (viewView.IsDataSharedView) return;
+        var viewControl = await _viewControlRepository.GetAsync(input.ViewId);
+        if (viewControl.IsDataSharedView) return;
 
         foreach (var item in input.SubViewDataList)
         {
             await SaveView(item);
         }
-        await _businessDataManager.ViewSaveAsync(viewView.Id, input.BusinessDataList);
+        await _businessDataManager.ViewSaveAsync(viewControl.Id, input.BusinessDataList);
     }
 
     public async Task<ViewDataDto> QueryViewData(GetListViewDataDto input)

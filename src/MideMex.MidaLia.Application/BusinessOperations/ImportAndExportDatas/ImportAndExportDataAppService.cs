@@ -72,7 +72,7 @@ public class ImportAndExportDataAppService:MidaLiaAppService,IImportAndExportDat
             return new ExecuteResponse() { IsSuccess = false,ErrorCode=9, ErrorMessage =ex.Message};
         }
           
-        return new ExecuteResponse(); ;
+        return new ExecuteResponse();
     }
 
     public async Task<RemoteDto> ExportTemplateAsync(Guid pageId)
@@ -91,6 +91,6 @@ public class ImportAndExportDataAppService:MidaLiaAppService,IImportAndExportDat
                 FileName = $"{guid}.xlsx",
                 FilePath = "/Excel/" + pageId.ToString() + "/" + $"{guid}.xlsx"
             };
-        };
+        }
     }
 }

@@ -172,7 +172,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
     public async Task<PagedResultDto<WorkFlowAssignTaskDto>> GetAssignTaskListAsync(GetListAssignTaskDto input)
     {
         var workFlowAssignTasks = await _workFlowAssignTaskRepository.GetQueryableAsync();
-        var workFlowInstance = await _workFlowInstanceRepository.GetQueryableAsync();
+        var workFlowInstances = await _workFlowInstanceRepository.GetQueryableAsync();
         var workFlowNodes = await _workFlowNodeRepository.GetQueryableAsync();
         var workFlowNodeTasks = await _workFlowNodeTaskRepository.GetQueryableAsync();
 
@@ -186,7 +186,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
         workFlowNodes = workFlowNodes.WhereIf(!input.WorkFlowNodeTitle.IsNullOrEmpty(),
             a => a.Title.Contains(input.WorkFlowNodeTitle));
 
-        workFlowInstance = workFlowInstance
+        workFlowInstances = workFlowInstances
             .WhereIf(!input.WorkFlowName.IsNullOrEmpty(), a => a.WorkFlowName.Contains(input.WorkFlowName))
             .WhereIf(!input.WorkFlowTitle.IsNullOrEmpty(), a => a.Title.Contains(input.WorkFlowTitle));
 
@@ -199,7 +199,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
                 a => a.NodeTask.WorkFlowNodeId,
                 b => b.Id,
                 (a, b) => new { a.AssignTask, a.NodeTask, Node = b })
-            .Join(workFlowInstance,
+            .Join(workFlowInstances,
                 a => a.NodeTask.WorkFlowInstanceId,
                 b => b.Id,
                 (a, b) => new {
@@ -218,24 +218,24 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
                 .PageBy(input.SkipCount, input.MaxResultCount);
 
 
-            var workFlows = assignTaskResult.ToList();
+            var assignTaskRows = assignTaskResult.ToList();
             workFlowAssignTaskDtos =
                 ObjectMapper.Map<List<WorkFlowAssignTask>, List<WorkFlowAssignTaskDto>>(
-                    workFlows.Select(a => a.WorkFlowAssignTask).ToList());
+                    assignTaskRows.Select(a => a.WorkFlowAssignTask).ToList());
 
             foreach (var workFlowAssignTask in workFlowAssignTaskDtos)
             {
-                var workFlowQuery = workFlows.First(a => a.WorkFlowAssignTask.Id == workFlowAssignTask.Id);
-                workFlowAssignTask.WorkFlowNodeId = workFlowQuery.WorkFlowNode.Id;
-                workFlowAssignTask.BusinessDataId = workFlowQuery.WorkFlowInstance.BusinessDataId;
-                workFlowAssignTask.BusinessPageId = workFlowQuery.WorkFlowInstance.BusinessPageId;
+                var assignTaskRow = assignTaskRows.First(a => a.WorkFlowAssignTask.Id == workFlowAssignTask.Id);
+                workFlowAssignTask.WorkFlowNodeId = assignTaskRow.WorkFlowNode.Id;
+                workFlowAssignTask.BusinessDataId = assignTaskRow.WorkFlowInstance.BusinessDataId;
+                workFlowAssignTask.BusinessPageId = assignTaskRow.WorkFlowInstance.BusinessPageId;
 
-                workFlowAssignTask.BusinessViewId = workFlowQuery.WorkFlowInstance.BusinessViewId;
-                workFlowAssignTask.StartUserId = workFlowQuery.WorkFlowInstance.Initiator;
-                workFlowAssignTask.StartUserName = workFlowQuery.WorkFlowInstance.InitiatorName;
-                workFlowAssignTask.WorkFlowName = workFlowQuery.WorkFlowInstance.WorkFlowName;
-                workFlowAssignTask.WorkFlowTitle = workFlowQuery.WorkFlowInstance.Title;
-                workFlowAssignTask.WorkFlowNodeTitle = workFlowQuery.WorkFlowNode.Title;
+                workFlowAssignTask.BusinessViewId = assignTaskRow.WorkFlowInstance.BusinessViewId;
+                workFlowAssignTask.StartUserId = assignTaskRow.WorkFlowInstance.Initiator;
+                workFlowAssignTask.StartUserName = assignTaskRow.WorkFlowInstance.InitiatorName;
+                workFlowAssignTask.WorkFlowName = assignTaskRow.WorkFlowInstance.WorkFlowName;
+                workFlowAssignTask.WorkFlowTitle = assignTaskRow.WorkFlowInstance.Title;
+                workFlowAssignTask.WorkFlowNodeTitle = assignTaskRow.WorkFlowNode.Title;
 
             }
         }
@@ -295,7 +295,7 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
     {
         var instance = await _workFlowInstanceRepository.GetAsync(instanceId);
         var nodeTasks = await _workFlowNodeTaskRepository.GetListAsync(a => a.WorkFlowInstanceId == instance.Id);
-        var roles = await _workFlowRouteRepository.GetListAsync(a => a.WorkFlowInstanceId == instance.Id);
+        var routes = await _workFlowRouteRepository.GetListAsync(a => a.WorkFlowInstanceId == instance.Id);
         var assignTasks = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowInstanceId == instance.Id);
         // 获取设计数据
         var workflow = await _workFlowDefinitionRepository.GetAsync(instance.WorkFlowDefinitionId);
@@ -304,11 +304,11 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
             ObjectMapper.Map<List<WorkFlowNode>, List<WorkFlowNodeTrackingDto>>(workflow.WorkFlowNodes.ToList());
         foreach (var node in workflowTracking.WorkFlowNodes)
         {
-            var hasTasks = nodeTasks.Where(a => a.WorkFlowNodeId == node.Id).ToList();
-            if (hasTasks.Count > 0)
+            var tasksOfNode = nodeTasks.Where(a => a.WorkFlowNodeId == node.Id).ToList();
+            if (tasksOfNode.Count > 0)
             {
                 node.WorkFlowNodeTasks.AddRange(ObjectMapper
-                    .Map<List<WorkFlowNodeTask>, List<WorkFlowNodeTaskTrackingDto>>(hasTasks));
+                    .Map<List<WorkFlowNodeTask>, List<WorkFlowNodeTaskTrackingDto>>(tasksOfNode));
                 node.IsFinish = node.WorkFlowNodeTasks.All(a =>
                     a.WorkFlowNodeStatus == WorkFlowNodeStatus.End);
                 node.IsCurrentNode = assignTasks.Any(a => a.WorkFlowNodeId == node.Id && a.IsFinished == false && a.AssignTaskType != AssignTaskType.NoticeTask);
@@ -331,12 +331,12 @@ public class WorkFlowInstanceAppService : MidaLiaAppService, IWorkFlowInstanceAp
 
         foreach (var workFlowNodeLinkTrackingDto in workflowTracking.WorkFlowLinks)
         {
-            var hasRoutes = roles.Where(a=>a.CurrentWorkFlowNodeId==workFlowNodeLinkTrackingDto.PreviousNodeId
+            var routesOfLink = routes.Where(a=>a.CurrentWorkFlowNodeId==workFlowNodeLinkTrackingDto.PreviousNodeId
                 && a.NextWorkFlowNodeId==workFlowNodeLinkTrackingDto.NextNodeId).ToList();
-            if (hasRoutes.Count>0)
+            if (routesOfLink.Count>0)
             {
                 workFlowNodeLinkTrackingDto.IsActivate = true;
-                workFlowNodeLinkTrackingDto.WorkFlowRoutes.AddRange(ObjectMapper.Map<List<WorkFlowRoute>, List<WorkFlowRouteTrackingDto>>(hasRoutes));
+                workFlowNodeLinkTrackingDto.WorkFlowRoutes.AddRange(ObjectMapper.Map<List<WorkFlowRoute>, List<WorkFlowRouteTrackingDto>>(routesOfLink));
             }
         }
         return workflowTracking;

@@ -44,8 +44,8 @@ namespace MideMex.MidaLia.SystemBase.Devices
 
         public override async Task<DeviceBindDto> UpdateAsync(Guid id, CreateOrUpdateDeviceBindDto input)
         {
-            var dto = await this.Repository.GetAsync(id);
-            (await _identityUserManager.GetByIdAsync(dto.BindUser)).RemoveLogin("Device", dto.DeviceId);
+            var deviceBind = await this.Repository.GetAsync(id);
+            (await _identityUserManager.GetByIdAsync(deviceBind.BindUser)).RemoveLogin("Device", deviceBind.DeviceId);
             var user = await _identityUserManager.GetByIdAsync(input.BindUser);
             user.AddLogin(new Microsoft.AspNetCore.Identity.UserLoginInfo("Device", input.DeviceId, input.DeviceName));
             return await base.UpdateAsync(id, input);
@@ -53,9 +53,9 @@ namespace MideMex.MidaLia.SystemBase.Devices
 
         public override async Task DeleteAsync(Guid id)
         {
-            var dto = await this.Repository.GetAsync(id);
-            var user = await _identityUserManager.GetByIdAsync(dto.BindUser);
-            user.RemoveLogin("Device", dto.DeviceId);
+            var deviceBind = await this.Repository.GetAsync(id);
+            var user = await _identityUserManager.GetByIdAsync(deviceBind.BindUser);
+            user.RemoveLogin("Device", deviceBind.DeviceId);
             await base.DeleteAsync(id);
         }
     }

@@ -69,9 +69,9 @@ public class OrganizationUnitAppService : MidaLiaAppService, IOrganizationUnitAp
 
     public async Task<List<IdentityRoleDto>> GetRoleByOrgId(Guid id)
     {
-        var organizationUnitRoles = (await _organizationUnitRepository.GetAsync(id)).Roles
+        var roleIds = (await _organizationUnitRepository.GetAsync(id)).Roles
             .Select(r => r.RoleId).ToList();
-        var roles = await _roleRepository.GetListAsync(organizationUnitRoles);
+        var roles = await _roleRepository.GetListAsync(roleIds);
         return ObjectMapper.Map<List<IdentityRole>, List<IdentityRoleDto>>(roles);
     }
 

@@ -19,7 +19,7 @@ public class DataSourceDefinitionAppService : CrudAppService<DataSourceDefinitio
 
     protected override async Task<IQueryable<DataSourceDefinition>> CreateFilteredQueryAsync(GetListDataSourceDefinitionDto input)
     {
-        var items = (await base.CreateFilteredQueryAsync(input))
+        return (await base.CreateFilteredQueryAsync(input))
             .Where(a => a.AppModuleId == input.AppModuleId)
             .WhereIf(!input.Title.IsNullOrEmpty(), a => a.Title.Contains(input.Title))//需要get的属性都加=>字符串的判断   这样可以构造按照条件查询  过滤掉些不需要的条件
             .WhereIf(!input.DataBaseName.IsNullOrEmpty(), a => a.DataBaseName.Contains(input.DataBaseName))
@@ -27,27 +27,19 @@ public class DataSourceDefinitionAppService : CrudAppService<DataSourceDefinitio
           .WhereIf(!input.ServerAddress.IsNullOrEmpty(), a => a.ServerAddress.Contains(input.ServerAddress))
             .WhereIf(!input.UserName.IsNullOrEmpty(), a => a.UserName.Contains(input.UserName))
             .WhereIf(input.DataBaseType.HasValue, a => a.DataBaseType == input.DataBaseType);
-
-
-
-
-
-        return items;
     }
     public override async Task<PagedResultDto<DataSourceDefinitionDto>> GetListAsync(GetListDataSourceDefinitionDto input)
     {
 
-        var items = (await CreateFilteredQueryAsync(input))
+        var query = (await CreateFilteredQueryAsync(input))
             .OrderBy(a => a.SortNo);
 
 
-        var query = new PagedResultDto<DataSourceDefinitionDto>
+        return new PagedResultDto<DataSourceDefinitionDto>
         {
-            TotalCount = items.Count(),
-            Items = ObjectMapper.Map<List<DataSourceDefinition>, List<DataSourceDefinitionDto>>(items.PageBy(input).ToList()),
+            TotalCount = query.Count(),
+            Items = ObjectMapper.Map<List<DataSourceDefinition>, List<DataSourceDefinitionDto>>(query.PageBy(input).ToList()),
         };
-
-        return query;
     }
 
 

@@ -26,14 +26,14 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
         private readonly IReadOnlyRepository<PageDefinition> _pageDefinitionRepository;
 
         private readonly IReadOnlyRepository<DataBase.DataSourceDefinition> _dataDefinitionRepository;
-        private readonly IReadOnlyRepository<DataModule.DataTableModule, Guid> _dataTableModule;
+        private readonly IReadOnlyRepository<DataModule.DataTableModule, Guid> _dataTableModuleRepository;
         private readonly DataTableSchemaManager _schemaManager;
 
         public DataTableDefinitionAppService(IRepository<DataTableDefinition, Guid> repository,
             IReadOnlyRepository<ViewControl> pageViewRepository, IReadOnlyRepository<DataControl> dataControlRepository,
             IReadOnlyRepository<PageDefinition> pageDefinitionRepository,
             IReadOnlyRepository<DataBase.DataSourceDefinition> dataDefinitionRepository,
-            IReadOnlyRepository<DataModule.DataTableModule, Guid> dataTableModule, DataTableSchemaManager schemaManager)
+            IReadOnlyRepository<DataModule.DataTableModule, Guid> dataTableModuleRepository, DataTableSchemaManager schemaManager)
             : base(repository)
         {
             _dataTableRepository = repository;
@@ -42,7 +42,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
             _dataControlRepository = dataControlRepository;
             _pageDefinitionRepository = pageDefinitionRepository;
             _dataDefinitionRepository = dataDefinitionRepository;
-            _dataTableModule = dataTableModule;
+            _dataTableModuleRepository = dataTableModuleRepository;
             _schemaManager = schemaManager;
         }
 
@@ -93,16 +93,16 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
             if (entity.DataTableFields == null)
                 entity.DataTableFields = new List<DataTableField>();
 
-            var dataTableModule =await  _dataTableModule.GetAsync(entity.DataTableModuleId);
+            var dataTableModule =await  _dataTableModuleRepository.GetAsync(entity.DataTableModuleId);
 
             entity.DataSourceId = dataTableModule.DataSourceDefinitionId;
 
-            foreach (var inputDataTableField in input.DataTableFields.Select(
+            foreach (var newTableField in input.DataTableFields.Select(
                          inputDataTableField =>
                              ObjectMapper.Map<DataTableFieldDto, DataTableField>(inputDataTableField)))
             {
-                inputDataTableField.SetGuidForId(GuidGenerator.Create());
-                entity.DataTableFields.Add(inputDataTableField);
+                newTableField.SetGuidForId(GuidGenerator.Create());
+                entity.DataTableFields.Add(newTableField);
             }
 
             TryToSetTenantId(entity);
@@ -176,12 +176,12 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
             {
                 var viewFields = await _dataControlRepository.GetListAsync(a => a.ViewControlId.Equals(viewId));
 
-                ret.AddRange(viewFields.Select(@field => new DataFieldDto
+                ret.AddRange(viewFields.Select(field => new DataFieldDto
                     { Id = field.Id, Title = view.Title + "." + field.Title, Code = view.Code + "." + field.Code, SortNo = field.SortNo, DataFieldId = field.DataFieldId, ViewId = view.Id }));
                 var dataTable = await _dataTableDefinitionRepository.FirstOrDefaultAsync(a => a.Id == view.DataTableDefinitionId);
                 if (dataTable != null)
                 {
-                    ret.AddRange(dataTable.DataTableFields.Select(@field => new DataFieldDto
+                    ret.AddRange(dataTable.DataTableFields.Select(field => new DataFieldDto
                         { Id = field.Id, Title = field.Title, Code = field.Code, SortNo = field.SortNo, DataFieldId = field.Id }));
                 }
             }
@@ -204,7 +204,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
             {
                 var viewFields = await _dataControlRepository.GetListAsync(a => a.ViewControlId.Equals(view.Id));
 
-                ret.AddRange(viewFields.Select(@field => new DataFieldDto
+                ret.AddRange(viewFields.Select(field => new DataFieldDto
                 { Id = field.Id, Title = view.Title + "." + field.Title, Code = view.Code + "." + field.Code, SortNo = field.SortNo, DataFieldId = field.DataFieldId, ViewId = view.Id }));
 
 
@@ -212,7 +212,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
                     await _dataTableDefinitionRepository.FirstOrDefaultAsync(a => a.Id == view.DataTableDefinitionId);
                 if (dataTable != null)
                 {
-                    ret.AddRange(dataTable.DataTableFields.Select(@field => new DataFieldDto
+                    ret.AddRange(dataTable.DataTableFields.Select(field => new DataFieldDto
                     { Id = field.Id, Title = view.Title + "." + field.Title, Code = field.Code, SortNo = field.SortNo, DataFieldId = field.Id,ViewId = view.Id }));
                 }
             }
@@ -223,13 +223,13 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
 
         public override async Task DeleteAsync(Guid id)
         {
-            var entity = await _pageViewRepository.FirstOrDefaultAsync(a => a.DataTableDefinitionId == id);
+            var view = await _pageViewRepository.FirstOrDefaultAsync(a => a.DataTableDefinitionId == id);
 
-            if (entity != null)
+            if (view != null)
             {
-                var page = await _pageDefinitionRepository.FirstOrDefaultAsync(a => a.Id == entity.PageDefinitionId);
+                var page = await _pageDefinitionRepository.FirstOrDefaultAsync(a => a.Id == view.PageDefinitionId);
                 if (page != null)
-                    throw new Exception("表已建立试图:" + entity.Title + "，不允许删除");
+                    throw new Exception("表已建立试图:" + view.Title + "，不允许删除");
             }
 
             await base.DeleteAsync(id);
@@ -240,7 +240,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
             GetDataTableListPageAndRequestDto input)
         {
             var dataDefinitionQueryAble = await _dataDefinitionRepository.GetQueryableAsync();
-            var dataModuleQueryAble = await _dataTableModule.GetQueryableAsync();
+            var dataModuleQueryAble = await _dataTableModuleRepository.GetQueryableAsync();
 
             var tableDefinitionAbles = await _dataTableDefinitionRepository.GetQueryableAsync();
 
@@ -273,17 +273,17 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable
 
         async Task CheckTableAsync(CreateOrUpdateDataTableDefinitionDto input)
         {
-            var errors =
+            var duplicateCodes =
                 ListDuplicateChecker.CheckDuplicateForFields(input.DataTableFields, u => u.Code);
 
-            if (errors.Any())
-                throw new UserFriendlyException($"Code重复：{errors.First().DuplicateValue}");
+            if (duplicateCodes.Any())
+                throw new UserFriendlyException($"Code重复：{duplicateCodes.First().DuplicateValue}");
 
-            var errors2 =
+            var duplicateTitles =
                 ListDuplicateChecker.CheckDuplicateForFields(input.DataTableFields, u => u.Title);
 
-            if (errors2.Any())
-                throw new UserFriendlyException($"名称重复：{errors2.First().DuplicateValue}");
+            if (duplicateTitles.Any())
+                throw new UserFriendlyException($"名称重复：{duplicateTitles.First().DuplicateValue}");
         }
 
         public async Task<bool> CheckTableName(string tableName, Guid id)

@@ -568,8 +568,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
             if (oldPageEvent == null)
             {
                 var newPageEvent = ObjectMapper.Map<PageEventDto, PageEvent>(pageEvent);
-                var guid = GuidGenerator.Create();
-                newPageEvent.SetGuidForId(guid);
+                newPageEvent.SetGuidForId(GuidGenerator.Create());
                 data.PageEvents.Add(newPageEvent);
             }
             else
@@ -585,17 +584,16 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
         data.PageStateControls.RemoveAll(a => pageStateControls.All(b => b.Id != a.Id));
         foreach (var pageStateControl in pageStateControls)
         {
-            var oldPageEvent = data.PageStateControls.FirstOrDefault(a => a.Id == pageStateControl.Id);
-            if (oldPageEvent == null)
+            var oldPageStateControl = data.PageStateControls.FirstOrDefault(a => a.Id == pageStateControl.Id);
+            if (oldPageStateControl == null)
             {
-                var newPageEvent = ObjectMapper.Map<PageStateControlDto, PageStateControl>(pageStateControl);
-                var guid = GuidGenerator.Create();
-                newPageEvent.SetGuidForId(guid);
-                data.PageStateControls.Add(newPageEvent);
+                var newPageStateControl = ObjectMapper.Map<PageStateControlDto, PageStateControl>(pageStateControl);
+                newPageStateControl.SetGuidForId(GuidGenerator.Create());
+                data.PageStateControls.Add(newPageStateControl);
             }
             else
             {
-                ObjectMapper.Map(pageStateControl, oldPageEvent);
+                ObjectMapper.Map(pageStateControl, oldPageStateControl);
             }
         }
     }
@@ -610,8 +608,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
             if (oldTrigger == null)
             {
                 var newTrigger = ObjectMapper.Map<TriggerConditionDto, TriggerCondition>(trigger);
-                var guid = GuidGenerator.Create();
-                newTrigger.SetGuidForId(guid);
+                newTrigger.SetGuidForId(GuidGenerator.Create());
                 data.TriggerConditions.Add(newTrigger);
             }
             else
@@ -631,8 +628,7 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
             if (oldAssignment == null)
             {
                 var newAssignment = ObjectMapper.Map<AssignmentDto, Assignment>(assignment);
-                var guid = GuidGenerator.Create();
-                newAssignment.SetGuidForId(guid);
+                newAssignment.SetGuidForId(GuidGenerator.Create());
                 data.Assignments.Add(newAssignment);
             }
             else
@@ -679,14 +675,14 @@ public class PageDefinitionAppService : CrudAppService<PageDefinition, OutPageDe
 
     public async Task<List<ViewStructDto>> GetPageStruct(Guid pageId)
     {
-        var entities = await _viewControlManager.GetPageStruct(pageId);
-        return ObjectMapper.Map<List<ViewStructEto>, List<ViewStructDto>>(entities);
+        var pageStruct = await _viewControlManager.GetPageStruct(pageId);
+        return ObjectMapper.Map<List<ViewStructEto>, List<ViewStructDto>>(pageStruct);
     }
 
     public async Task<ViewStructDto> GetViewStruct(Guid viewId)
     {
-        var entities = await _viewControlManager.GetViewStruct(viewId);
-        return ObjectMapper.Map<ViewStructEto, ViewStructDto>(entities);
+        var viewStruct = await _viewControlManager.GetViewStruct(viewId);
+        return ObjectMapper.Map<ViewStructEto, ViewStructDto>(viewStruct);
     }
 
     public async Task<List<MesPageDto>> GetMesPage()
