@@ -7,13 +7,13 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories;
 /// </summary>
 public class DataFactoryManager : DomainService
 {
-    private readonly ISchemaOperationFactory _schemaOperation;
+    private readonly ISchemaOperationFactory _schemaOperationFactory;
 
-    public DataFactoryManager(ISchemaOperationFactory schemaOperation)
+    public DataFactoryManager(ISchemaOperationFactory schemaOperationFactory)
     {
-        _schemaOperation = schemaOperation;
+        _schemaOperationFactory = schemaOperationFactory;
     }
 
     public Task CreateOrUpdateView(DataFactory dataFactory) =>
-        _schemaOperation.CreateOrReplaceView(dataFactory.Code, dataFactory.DataFactoryQuery, dataFactory.DataSourceId);
+        _schemaOperationFactory.CreateOrReplaceView(dataFactory.Code, dataFactory.DataFactoryQuery, dataFactory.DataSourceId);
 }

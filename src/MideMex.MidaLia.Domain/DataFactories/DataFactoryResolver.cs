@@ -24,7 +24,7 @@ public class DataFactoryResolver
 
     private static string Alias(Guid id) => id.ToString("N");
 
-    private DynamicQuery Source(Guid? id) => new() { SubQuery = Resolve(id!.Value), Alias = Alias(id.Value) };
+    private DynamicQuery Source(Guid id) => new() { SubQuery = Resolve(id), Alias = Alias(id) };
 
     private DynamicQuery Resolve(Guid id)
     {

@@ -8,16 +8,16 @@ namespace MideMex.MidaLia.DataFactories;
 /// </summary>
 public class DataTableSchemaManager : DomainService
 {
-    private readonly ISchemaOperationFactory _schemaOperation;
+    private readonly ISchemaOperationFactory _schemaOperationFactory;
 
-    public DataTableSchemaManager(ISchemaOperationFactory schemaOperation)
+    public DataTableSchemaManager(ISchemaOperationFactory schemaOperationFactory)
     {
-        _schemaOperation = schemaOperation;
+        _schemaOperationFactory = schemaOperationFactory;
     }
 
     public async Task CompareTables(DataTableDefinition table)
     {
         if (table.IsDataView) return;
-        await _schemaOperation.CompareTable(table.Code, table.DataTableFields, table.DataSourceId);
+        await _schemaOperationFactory.CompareTable(table.Code, table.DataTableFields, table.DataSourceId);
     }
 }

@@ -22,11 +22,11 @@ public class DynamicDataRepository : IDynamicDataRepository, IDynamicRepository,
 
     public async Task<DynamicDataPage> GetAllAsync(DynamicQuery query, Guid dataSourceId)
     {
-        var count = new PgSqlBuilder();
-        var total = await _connector.QueryAsync(dataSourceId, count.Count(query), count.Parameters);
+        var countBuilder = new PgSqlBuilder();
+        var countRows = await _connector.QueryAsync(dataSourceId, countBuilder.Count(query), countBuilder.Parameters);
         return new DynamicDataPage
         {
-            TotalCount = total[0].GetValue<long>("count"),
+            TotalCount = countRows[0].GetValue<long>("count"),
             DataItems = await ListAsync(query, dataSourceId)
         };
     }

@@ -146,7 +146,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /// <summary>Reads JSON values into object-typed members as plain .NET values (string, long, double, bool, lists, dictionaries).</summary>
+    /// <summary>Reads JSON values into object-typed members as plain .NET values (string, long, decimal, bool, lists, dictionaries).</summary>
     public class ObjectToInferredTypesConverter : JsonConverter<object>
     {
         public override object Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options) => ToValue(JsonElement.ParseValue(ref reader));

@@ -15,8 +15,8 @@ public class AuthImportAndExportDataManger : DomainService
         _manger = manger;
     }
 
-    public Task<XLWorkbook> ExportDataAsync(AuthorizationDefinition authorization, List<DynamicData> dates) =>
-        _manger.ExportDataAsync(authorization.PageId.GetValueOrDefault(), dates);
+    public Task<XLWorkbook> ExportDataAsync(AuthorizationDefinition authorization, List<DynamicData> dataList) =>
+        _manger.ExportDataAsync(authorization.PageId.GetValueOrDefault(), dataList);
 
     public Task<XLWorkbook> ExportTemplateAsync(AuthorizationDefinition authorization) =>
         _manger.ExportTemplateAsync(authorization.PageId.GetValueOrDefault());
@@ -24,17 +24,17 @@ public class AuthImportAndExportDataManger : DomainService
     /// <summary>导入的行都是新行：去掉文件中的 Id（保存时取新 Id，子视图的行随上级行取外键）</summary>
     public async Task<List<DynamicData>> ImportDataAsync(AuthorizationDefinition authorization, XLWorkbook excelFile)
     {
-        var dates = await _manger.ImportDataAsync(authorization.PageId.GetValueOrDefault(), excelFile);
-        RemoveIds(dates);
-        return dates;
+        var dataList = await _manger.ImportDataAsync(authorization.PageId.GetValueOrDefault(), excelFile);
+        RemoveIds(dataList);
+        return dataList;
     }
 
-    private static void RemoveIds(List<DynamicData> dates)
+    private static void RemoveIds(List<DynamicData> dataList)
     {
-        foreach (var data in dates)
+        foreach (var data in dataList)
         {
             data.Remove("Id");
-            foreach (var subDates in data.Values.OfType<List<DynamicData>>()) RemoveIds(subDates);
+            foreach (var subDataList in data.Values.OfType<List<DynamicData>>()) RemoveIds(subDataList);
         }
     }
 }
