@@ -24,12 +24,12 @@ public class AuthBusinessDataTests(ApiFixture api)
     {
         await using var db = new Npgsql.NpgsqlConnection(ApiFixture.ConnectionString);
         await db.OpenAsync();
-        await new Npgsql.NpgsqlCommand("DROP DATABASE IF EXISTS midalia_issue9b_ds WITH (FORCE); CREATE DATABASE midalia_issue9b_ds", db).ExecuteNonQueryAsync();
-        var ds = (Guid)(await Post("/api/app/data-source-definition", new { serverAddress = "localhost", port = 5432, dataBaseName = "midalia_issue9b_ds", userName = "postgres", password = "postgres" }))["id"];
+        await new Npgsql.NpgsqlCommand("DROP DATABASE IF EXISTS midalia_auth_business_data WITH (FORCE); CREATE DATABASE midalia_auth_business_data", db).ExecuteNonQueryAsync();
+        var ds = (Guid)(await Post("/api/app/data-source-definition", new { serverAddress = "localhost", port = 5432, dataBaseName = "midalia_auth_business_data", userName = "postgres", password = "postgres" }))["id"];
         var module = (await Post("/api/app/data-table-module", new { dataSourceDefinitionId = ds }))["id"];
         using var scope = api.Services.CreateScope();
         var sp = scope.ServiceProvider;
-        await sp.GetRequiredService<IdentityUserManager>().CreateAsync(new IdentityUser(Guid.NewGuid(), "issue9b", "issue9b@x.example"), ApiFixture.AdminPassword);
+        await sp.GetRequiredService<IdentityUserManager>().CreateAsync(new IdentityUser(Guid.NewGuid(), "clerk", "clerk@x.example"), ApiFixture.AdminPassword);
         async Task<Guid> Add<T>(T e) where T : class, Volo.Abp.Domain.Entities.IEntity<Guid> => (await sp.GetRequiredService<IRepository<T, Guid>>().InsertAsync(e, true)).Id;
         async Task<(Guid, Guid)> Table(string code, params (string, int)[] fields)
         {
@@ -85,7 +85,7 @@ public class AuthBusinessDataTests(ApiFixture api)
     public async Task A_user_without_the_grant_is_refused()
     {
         await (_setup ??= CreateAsync());
-        var response = await (await api.LoginAsync("issue9b", ApiFixture.AdminPassword)).PostAsJsonAsync($"{Url}query-view-data?authId={_auth}", new { });
+        var response = await (await api.LoginAsync("clerk", ApiFixture.AdminPassword)).PostAsJsonAsync($"{Url}query-view-data?authId={_auth}", new { });
         Assert.Contains("用户没有权限", await response.Content.ReadAsStringAsync());
     }
 

@@ -9,7 +9,7 @@ namespace MideMex.MidaLia.Tests;
 [Collection("api")]
 public class BusinessDataTests
 {
-    private const string Url = "/api/app/business-data/", Io = "/api/app/import-and-export-data/", Db = "midalia_issue8_ds";
+    private const string Url = "/api/app/business-data/", Io = "/api/app/import-and-export-data/", Db = "midalia_business_data";
     private static Task<JsonNode> _module;
     private readonly HttpClient _client;
     public BusinessDataTests(ApiFixture api) => _client = api.Client;
@@ -32,7 +32,7 @@ public class BusinessDataTests
         async Task<object> View(string title, object[] sub, params (string Code, int Type)[] fields)
         {
             var table = await PostAsync("/api/app/data-table-definition",
-                new { code = "issue8_" + Guid.NewGuid().ToString("N"), dataTableModuleId = module, dataTableFields = fields.Select(f => new { title = f.Code, code = f.Code, dataType = f.Type }) });
+                new { code = "biz_" + Guid.NewGuid().ToString("N"), dataTableModuleId = module, dataTableFields = fields.Select(f => new { title = f.Code, code = f.Code, dataType = f.Type }) });
             return new
             {
                 code = title.ToLower(), title, layoutControlCode = "main", dataTableDefinitionId = table["id"], associateForeignKeyCode = "OrderId", viewControls = sub,

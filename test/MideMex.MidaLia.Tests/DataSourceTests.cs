@@ -4,11 +4,11 @@ using Xunit;
 
 namespace MideMex.MidaLia.Tests;
 
-/// <summary>Data sources, table modules, tables, schema, procedures, data factories and dashboards, on the database midalia_issue6_ds.</summary>
+/// <summary>Data sources, table modules, tables, schema, procedures, data factories and dashboards, on the database midalia_datasources.</summary>
 [Collection("api")]
 public class DataSourceTests
 {
-    private const string Db = "midalia_issue6_ds";
+    private const string Db = "midalia_datasources";
     private static readonly string AppModule = Guid.NewGuid().ToString();
     private static Task<(string Ds, string Module)> _source;
     private readonly HttpClient _client;
@@ -22,7 +22,7 @@ public class DataSourceTests
     {
         await SqlAsync($"DROP DATABASE IF EXISTS {Db} WITH (FORCE)", "postgres");
         await SqlAsync($"CREATE DATABASE {Db}", "postgres");
-        var ds = (string)(await PostDataSourceAsync("issue6 source"))["id"];
+        var ds = (string)(await PostDataSourceAsync("demo source"))["id"];
         var module = await _client.SendJsonAsync(Post, "/api/app/data-table-module", new { appModuleId = AppModule, dataSourceDefinitionId = ds, title = "Sales", prefix = "s_" });
         return (ds, (string)module["id"]);
     }
@@ -50,11 +50,11 @@ public class DataSourceTests
     [Fact]
     public async Task Data_source_is_created_listed_by_filter_updated_and_deleted()
     {
-        var id = (string)(await PostDataSourceAsync("issue6 crm"))["id"];
-        await PostDataSourceAsync("issue6 erp");
+        var id = (string)(await PostDataSourceAsync("demo crm"))["id"];
+        await PostDataSourceAsync("demo erp");
         var list = await _client.SendJsonAsync(Get, $"/api/app/data-source-definition?appModuleId={AppModule}&title=crm");
         Assert.Equal(id, (string)list["items"]!.AsArray().Single()!["id"]);
-        await _client.SendJsonAsync(Put, $"/api/app/data-source-definition/{id}", new { appModuleId = AppModule, title = "issue6 crm2", port = 5433 });
+        await _client.SendJsonAsync(Put, $"/api/app/data-source-definition/{id}", new { appModuleId = AppModule, title = "demo crm2", port = 5433 });
         Assert.Equal(5433, (int)(await _client.SendJsonAsync(Get, $"/api/app/data-source-definition/{id}"))["port"]);
         await _client.SendJsonAsync(HttpMethod.Delete, $"/api/app/data-source-definition/{id}");
         Assert.False((await _client.GetAsync($"/api/app/data-source-definition/{id}")).IsSuccessStatusCode);
@@ -76,10 +76,10 @@ public class DataSourceTests
         var module = (await SourceAsync()).Module;
         var created = await _client.SendJsonAsync(Post, "/api/app/stored-procedure", new
         {
-            appModuleId = AppModule, dataModuleId = module, title = "Add", name = "issue6_add",
+            appModuleId = AppModule, dataModuleId = module, title = "Add", name = "demo_add",
             parameters = new[] { new { code = "a", parameterType = 1, sortNo = 1, isOutPut = false }, new { code = "b", parameterType = 1, sortNo = 2, isOutPut = true }, new { code = "total", parameterType = 1, sortNo = 3, isOutPut = true } }
         });
-        await _client.SendJsonAsync(Post, "/api/app/stored-procedure", new { appModuleId = AppModule, dataModuleId = module, title = "Other", name = "issue6_other" });
+        await _client.SendJsonAsync(Post, "/api/app/stored-procedure", new { appModuleId = AppModule, dataModuleId = module, title = "Other", name = "demo_other" });
         var list = await _client.SendJsonAsync(Get, $"/api/app/stored-procedure?appModuleId={AppModule}&dataModuleId={module}&name=add");
         Assert.Equal((string)created["id"], (string)list["items"]!.AsArray().Single()!["id"]);
         created["title"] = "Sum";
@@ -87,46 +87,46 @@ public class DataSourceTests
         var read = await _client.SendJsonAsync(Get, $"/api/app/stored-procedure/{created["id"]}");
         Assert.Equal(("Sum", 3), ((string)read["title"], read["parameters"]!.AsArray().Count));
 
-        await SqlAsync("CREATE OR REPLACE PROCEDURE issue6_add(a integer, INOUT b integer, OUT total integer) LANGUAGE plpgsql AS $$ BEGIN total := a + b; END $$");
+        await SqlAsync("CREATE OR REPLACE PROCEDURE demo_add(a integer, INOUT b integer, OUT total integer) LANGUAGE plpgsql AS $$ BEGIN total := a + b; END $$");
         var result = await _client.SendJsonAsync(Post, "/api/app/exec-stored-procedure/execution-stored-procedure",
             new { id = (string)created["id"], parameters = new { a = 2, b = "3" } });
         Assert.Equal(5, (int)result["total"]);
-        Assert.Contains("issue6_add", await SchemaAsync("system-procedures", "issue6_"));
-        var parameters = JsonNode.Parse(await SchemaAsync("procedure-parameters", "issue6_add"))!.AsArray();
+        Assert.Contains("demo_add", await SchemaAsync("system-procedures", "demo_"));
+        var parameters = JsonNode.Parse(await SchemaAsync("procedure-parameters", "demo_add"))!.AsArray();
         Assert.Equal(new[] { false, true, true }, parameters.Select(p => (bool)p!["isOutPut"]));
     }
 
     [Fact]
     public async Task Table_is_created_in_the_source_and_its_columns_follow_the_fields()
     {
-        var table = await DefineTableAsync("issue6_item", ("Id", 5, 0), ("Name", 0, 20), ("Qty", 1, 0));
+        var table = await DefineTableAsync("demo_item", ("Id", 5, 0), ("Name", 0, 20), ("Qty", 1, 0));
         Assert.True((bool)table["dataTableFields"]![0]!["isSystemField"]);
-        Assert.Contains("issue6_item", await SchemaAsync("system-table", "item"));
+        Assert.Contains("demo_item", await SchemaAsync("system-table", "item"));
         Assert.Equal("""[{"name":"Id","dataType":"uuid"},{"name":"Name","dataType":"character varying(20)"},{"name":"Qty","dataType":"integer"}]""",
-            await SchemaAsync("table-fields", "issue6_item"));
+            await SchemaAsync("table-fields", "demo_item"));
 
         var fields = table["dataTableFields"]!.AsArray();
         fields[1]!["length"] = 50;
         var price = Guid.NewGuid();
         fields.Insert(0, JsonNode.Parse($$"""{"id":"{{price}}","title":"Price","code":"Price","dataType":2,"sortNo":9}"""));
         await _client.SendJsonAsync(Put, $"/api/app/data-table-definition/{table["id"]}",
-            new { title = "issue6_item", code = "issue6_item", dataTableModuleId = table["dataTableModuleId"], dataTableFields = fields });
+            new { title = "demo_item", code = "demo_item", dataTableModuleId = table["dataTableModuleId"], dataTableFields = fields });
         Assert.Contains("""{"name":"Name","dataType":"character varying(50)"},{"name":"Qty","dataType":"integer"},{"name":"Price","dataType":"numeric"}""",
-            await SchemaAsync("table-fields", "issue6_item"));
+            await SchemaAsync("table-fields", "demo_item"));
         var read = await _client.SendJsonAsync(Get, $"/api/app/data-table-definition/{table["id"]}");
         Assert.Equal(new[] { "Id", "Name", "Qty", "Price" }, read["dataTableFields"]!.AsArray().Select(f => (string)f!["code"]));
         Assert.Equal(price, (Guid)read["dataTableFields"]![3]!["id"]);
         await _client.SendJsonAsync(Get, $"/api/app/dynamic-data-test/{table["id"]}");
-        var list = await _client.SendJsonAsync(Get, "/api/app/data-table-definition/data-table-list?title=issue6_item");
-        Assert.Equal(("issue6 source", "Sales"), ((string)list["items"]![0]!["dataBaseTitle"], (string)list["items"]![0]!["dataModelTitle"]));
-        Assert.False((bool)await _client.SendJsonAsync(Post, $"/api/app/data-table-definition/{Guid.Empty}/check-table-code?tableCode=issue6_item"));
+        var list = await _client.SendJsonAsync(Get, "/api/app/data-table-definition/data-table-list?title=demo_item");
+        Assert.Equal(("demo source", "Sales"), ((string)list["items"]![0]!["dataBaseTitle"], (string)list["items"]![0]!["dataModelTitle"]));
+        Assert.False((bool)await _client.SendJsonAsync(Post, $"/api/app/data-table-definition/{Guid.Empty}/check-table-code?tableCode=demo_item"));
     }
 
     [Fact]
     public async Task Duplicate_field_codes_are_refused()
     {
         var response = await _client.PostAsync("/api/app/data-table-definition", System.Net.Http.Json.JsonContent.Create(new
-        { title = "issue6_dup", code = "issue6_dup", dataTableModuleId = (await SourceAsync()).Module, dataTableFields = Fields(("Name", 0, 10), ("Name", 1, 0)) }));
+        { title = "demo_dup", code = "demo_dup", dataTableModuleId = (await SourceAsync()).Module, dataTableFields = Fields(("Name", 0, 10), ("Name", 1, 0)) }));
         Assert.False(response.IsSuccessStatusCode);
         Assert.Contains("Code重复", await response.Content.ReadAsStringAsync());
     }
@@ -135,21 +135,21 @@ public class DataSourceTests
     public async Task Data_factory_previews_a_join_and_submits_its_view()
     {
         var ds = (await SourceAsync()).Ds;
-        await DefineTableAsync("issue6_customer", ("Id", 5, 0), ("Name", 0, 20));
-        await DefineTableAsync("issue6_order", ("Id", 5, 0), ("CustomerId", 5, 0), ("Amount", 1, 0));
+        await DefineTableAsync("demo_customer", ("Id", 5, 0), ("Name", 0, 20));
+        await DefineTableAsync("demo_order", ("Id", 5, 0), ("CustomerId", 5, 0), ("Amount", 1, 0));
         await SqlAsync("""
-            INSERT INTO issue6_customer VALUES ('00000000-0000-0000-0000-000000000001', 'Ann'), ('00000000-0000-0000-0000-000000000002', 'Bob');
-            INSERT INTO issue6_order VALUES (gen_random_uuid(), '00000000-0000-0000-0000-000000000001', 5), (gen_random_uuid(), '00000000-0000-0000-0000-000000000001', 7), (gen_random_uuid(), '00000000-0000-0000-0000-000000000002', 1);
+            INSERT INTO demo_customer VALUES ('00000000-0000-0000-0000-000000000001', 'Ann'), ('00000000-0000-0000-0000-000000000002', 'Bob');
+            INSERT INTO demo_order VALUES (gen_random_uuid(), '00000000-0000-0000-0000-000000000001', 5), (gen_random_uuid(), '00000000-0000-0000-0000-000000000001', 7), (gen_random_uuid(), '00000000-0000-0000-0000-000000000002', 1);
             """);
         string c = Guid.NewGuid().ToString(), o = Guid.NewGuid().ToString(), j = Guid.NewGuid().ToString(), v = Guid.NewGuid().ToString();
         var n = 0;
         object Map(string node, string source, string field, string target) => new { dataNodeId = node, sourceNodeId = source, sourceField = field, targetField = target, sortNo = n++ };
         var factory = new
         {
-            appModuleId = AppModule, title = "Sales", code = "issue6_sales", dataSourceId = ds,
+            appModuleId = AppModule, title = "Sales", code = "demo_sales", dataSourceId = ds,
             dataNodes = new object[]
             {
-                new { id = c, dataNodeType = 0, tableName = "issue6_customer" }, new { id = o, dataNodeType = 0, tableName = "issue6_order" },
+                new { id = c, dataNodeType = 0, tableName = "demo_customer" }, new { id = o, dataNodeType = 0, tableName = "demo_order" },
                 new { id = j, dataNodeType = 1, joinConditionMethod = 1, leftNodeId = c, leftField = "Id", rightNodeId = o, rightField = "CustomerId" },
                 new { id = v, dataNodeType = 2, leftNodeId = j }
             },
@@ -161,24 +161,24 @@ public class DataSourceTests
         Assert.NotNull(preview["items"]![0]!["Customer"]);
 
         var created = await _client.SendJsonAsync(Post, "/api/app/data-factory", factory);
-        Assert.Equal("issue6_customer", (string)created["dataFactoryQuery"]!["subQuery"]!["subQuery"]!["tableName"]);
+        Assert.Equal("demo_customer", (string)created["dataFactoryQuery"]!["subQuery"]!["subQuery"]!["tableName"]);
         created["title"] = "Sales 2";
         var id = (string)created["id"];
         created.AsObject().Remove("id");
         Assert.Equal("Sales 2", (string)(await _client.SendJsonAsync(HttpMethod.Put, $"/api/app/data-factory/{id}", created))["title"]);
         await _client.SendJsonAsync(Post, $"/api/app/data-factory/submit-data-factory?input={id}");
-        Assert.Equal("""[{"name":"Customer","dataType":"character varying(20)"},{"name":"Total","dataType":"integer"}]""", await SchemaAsync("view-fields", "issue6_sales"));
-        Assert.Contains("issue6_sales", await SchemaAsync("system-view", "sales"));
+        Assert.Equal("""[{"name":"Customer","dataType":"character varying(20)"},{"name":"Total","dataType":"integer"}]""", await SchemaAsync("view-fields", "demo_sales"));
+        Assert.Contains("demo_sales", await SchemaAsync("system-view", "sales"));
     }
 
     [Fact]
     public async Task Dashboard_previews_table_data_sorted_and_paged()
     {
-        var table = await DefineTableAsync("issue6_dash", ("Id", 5, 0), ("Name", 0, 20), ("Qty", 1, 0));
-        await SqlAsync("INSERT INTO issue6_dash VALUES (gen_random_uuid(), 'a', 2), (gen_random_uuid(), 'b', 9), (gen_random_uuid(), 'c', 5)");
+        var table = await DefineTableAsync("demo_dash", ("Id", 5, 0), ("Name", 0, 20), ("Qty", 1, 0));
+        await SqlAsync("INSERT INTO demo_dash VALUES (gen_random_uuid(), 'a', 2), (gen_random_uuid(), 'b', 9), (gen_random_uuid(), 'c', 5)");
         var dashboard = await _client.SendJsonAsync(Post, "/api/app/data-dashboard", new
         {
-            title = "issue6 board",
+            title = "demo board",
             dashboardControls = new[] { new { title = "Top", tableId = table["id"]!.ToString(), parameterBinds = new[] { new { parameterCode = "x", fieldCode = "Qty" } } } }
         });
         var read = await _client.SendJsonAsync(Get, $"/api/app/data-dashboard/{dashboard["id"]}");

@@ -64,7 +64,7 @@ public class ScheduledTaskTests
             steps = new[]
             {
                 new { name = "ok", sortNo = 1, command = "SELECT 1" },
-                new { name = "bad", sortNo = 2, command = "SELECT * FROM no_such_table_issue11" },
+                new { name = "bad", sortNo = 2, command = "SELECT * FROM no_such_table" },
                 new { name = "skipped", sortNo = 3, command = "SELECT 3" }
             }
         };
@@ -78,7 +78,7 @@ public class ScheduledTaskTests
         history = await client.SendJsonAsync(HttpMethod.Get, $"/api/app/schedule-job/{history!["id"]}/history");
         Assert.Equal(2, (int)history["status"]);
         Assert.Equal(new[] { "bad 2", "ok 1" }, history["stepHistories"].AsArray().Select(s => $"{s["stepName"]} {s["status"]}").Order());
-        Assert.Contains("no_such_table_issue11", (string)history["message"]);
+        Assert.Contains("no_such_table", (string)history["message"]);
         Assert.Equal(2, (int)(await StatusAsync(name, client))["status"]);
         await client.SendJsonAsync(HttpMethod.Put, $"/api/app/schedule-job/{id}", job);
         Assert.Equal(2, (int)(await StatusAsync(name, client))["status"]);
